@@ -217,6 +217,7 @@ public class GameManager : MonoBehaviour
         CLASSIC,
         FREE_MODE,
         ONE_LEVEL_MODE,
+        FinishFirstToSixtyThousand,
     }
 
     public GameType gameType;
@@ -2179,7 +2180,7 @@ public class GameManager : MonoBehaviour
         // A Unity object test, so a null result takes the else branch.
         if (unlockedSkin)
         {
-            UIManager.Instance.skinUnlockPanel.SetSkin(unlockedSkin, isFree: true);
+            UIManager.Instance.skinUnlockPanel.SetSkin(unlockedSkin, showQuestText: true);
 
             if (UIManager.Instance.GetTopPanelOrPopupType() != Panel.Type.SkinUnlock)
             {

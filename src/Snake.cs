@@ -527,7 +527,7 @@ public class Snake : MonoBehaviour
         thisTransform.localPosition = new Vector3(thisTransform.localPosition.x, scaleFactor / 2, thisTransform.localPosition.z);
     }
 
-    public void OnGameEnded(bool resetZoom, DieReason dieReason)
+    public void OnGameEnded(bool resetZoom = false, DieReason dieReason = DieReason.GAME_FINISHED)
     {
         if (pController != null && resetZoom)
         {

@@ -589,7 +589,7 @@ public class TimeOutPanel : Panel
         // The tip counts the levels that remain before versus mode, for example "1 Level to Versus
         // Mode!" or "3 Levels to Versus Mode!". It only appears in elimination before the last
         // configured level.
-        if (GameManager.Instance.gameType == GameManager.GameType.ELIMINATION
+        if (GameManager.Instance.gameType == GameManager.GameType.CLASSIC
             && GameManager.Instance.currentLevelCount < GameManager.Instance.gameConfig.levelConfigList.Count)
         {
             int levelLeft = GameManager.Instance.gameConfig.levelConfigList.Count - GameManager.Instance.currentLevelCount;
@@ -897,7 +897,7 @@ public class TimeOutPanel : Panel
                 canShowClaimReward = true;
             }
         }
-        else if (GameManager.Instance.gameType == GameManager.GameType.ELIMINATION)
+        else if (GameManager.Instance.gameType == GameManager.GameType.CLASSIC)
         {
             if (GameManager.Instance.playerPlacement < 4 && !isFailedOnClassic)
             {
@@ -1147,7 +1147,7 @@ public class TimeOutPanel : Panel
             }
             GameManager.Instance.SendDeadEventsForSoloMode();
         }
-        else if (GameManager.Instance.gameType == GameManager.GameType.ELIMINATION)
+        else if (GameManager.Instance.gameType == GameManager.GameType.CLASSIC)
         {
             gainedCoinCount += GameManager.Instance.coinParameters.rewardCoinForEliminationLevel;
             for (int i = 0; i < GameManager.Instance.coinParameters.eliminationPlacementForExtraCoin.Length; i++)
@@ -1212,7 +1212,7 @@ public class TimeOutPanel : Panel
                 AnalyticUtility.SendEvent("GD_Player_FirstPlay_SoloRunZeroScore");
                 AnalyticUtility.LogGD_PlayerEvent("FirstPlay", "SoloRunZeroScore");
             }
-            else if (GameManager.Instance.gameType == GameManager.GameType.ELIMINATION && GameManager.Instance.player.score <= 0)
+            else if (GameManager.Instance.gameType == GameManager.GameType.CLASSIC && GameManager.Instance.player.score <= 0)
             {
                 AnalyticUtility.SendEvent("GD_Player_FirstPlay_EliminationZeroScore");
                 AnalyticUtility.LogGD_PlayerEvent("FirstPlay", "EliminationZeroScore");
@@ -1231,7 +1231,7 @@ public class TimeOutPanel : Panel
                 AnalyticUtility.LogGD_PlayerEvent("FirstPlay", "SoloRunScore",
                     GameManager.Instance.player.score);
             }
-            else if (GameManager.Instance.gameType == GameManager.GameType.ELIMINATION && GameManager.Instance.player.score > 0)
+            else if (GameManager.Instance.gameType == GameManager.GameType.CLASSIC && GameManager.Instance.player.score > 0)
             {
                 AnalyticUtility.SendEvent("GD_Player_FirstPlay_EliminationScore",
                     GameManager.Instance.player.score);
