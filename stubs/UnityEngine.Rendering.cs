@@ -1,0 +1,281 @@
+// Stand-in for the Unity engine (UnityEngine): rendering (Camera, renderers, Mesh, Material, Sprite, Animator, CanvasGroup); nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    // A perspective camera looking down its local +Z; the screen is Screen.width x Screen.height.
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public float aspect => (float)Screen.width / Screen.height;
+
+        // The first enabled camera tagged "MainCamera", else the first enabled camera (active objects only).
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (Camera camera in FindObjectsOfType<Camera>())
+                {
+                    if (camera.enabled && camera.gameObject.CompareTag("MainCamera"))
+                    {
+                        return camera;
+                    }
+                    if (camera.enabled && first == null)
+                    {
+                        first = camera;
+                    }
+                }
+                return first;
+            }
+        }
+
+        // x and y in 0..1 across the view, z the distance in front of the camera.
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Quaternion rotation = transform.rotation;
+            Vector3 offset = position - transform.position;
+            float x = Vector3.Dot(offset, rotation * Vector3.right);
+            float y = Vector3.Dot(offset, rotation * Vector3.up);
+            float z = Vector3.Dot(offset, rotation * Vector3.forward);
+            float halfHeight = z * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+            return new Vector3(0.5f + 0.5f * x / (halfHeight * aspect), 0.5f + 0.5f * y / halfHeight, z);
+        }
+
+        // Pixels from the bottom-left corner of the screen, z the distance in front of the camera.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 viewport = WorldToViewportPoint(position);
+            return new Vector3(viewport.x * Screen.width, viewport.y * Screen.height, viewport.z);
+        }
+
+        internal bool Sees(Vector3 position)
+        {
+            Vector3 viewport = WorldToViewportPoint(position);
+            return viewport.z >= nearClipPlane && viewport.z <= farClipPlane
+                && viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
+        }
+    }
+
+    public class Renderer : Component
+    {
+        private Material shared;
+
+        public bool enabled { get; set; } = true;
+
+        public Material sharedMaterial
+        {
+            get { return shared; }
+            set { shared = value; }
+        }
+
+        // The first read gives this renderer its own copy of the shared material and keeps using it.
+        public Material material
+        {
+            get
+            {
+                if (shared != null && !ReferenceEquals(shared.instancedBy, this))
+                {
+                    shared = new Material(shared) { instancedBy = this };
+                }
+                return shared;
+            }
+            set { shared = value; }
+        }
+
+        // World AABB of the MeshFilter's mesh, or of a unit cube on the transform when there is none.
+        public Bounds bounds
+        {
+            get
+            {
+                MeshFilter filter = GetComponent<MeshFilter>();
+                Mesh mesh = filter != null ? filter.sharedMesh : null;
+                Bounds local = mesh != null && mesh.Points.Length > 0 ? mesh.bounds : new Bounds(Vector3.zero, Vector3.one);
+                return local.Transformed(transform.localToWorldMatrix);
+            }
+        }
+
+        // Seen when the centre of its bounds is in the view of an enabled camera on an active object.
+        public bool isVisible
+        {
+            get
+            {
+                Vector3 center = bounds.center;
+                foreach (Camera camera in FindObjectsOfType<Camera>())
+                {
+                    if (camera.enabled && camera.Sees(center))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class MeshFilter : Component
+    {
+        private Mesh current;
+
+        public Mesh mesh
+        {
+            get { return current; }
+            set { current = value; }
+        }
+
+        public Mesh sharedMesh
+        {
+            get { return current; }
+            set { current = value; }
+        }
+    }
+
+    public class Mesh : Object
+    {
+        private Vector3[] points = new Vector3[0];
+        private int[] indices = new int[0];
+
+        // Both arrays are copied in and out, as callers reuse theirs.
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])points.Clone(); }
+            set { points = (Vector3[])value.Clone(); }
+        }
+
+        public int[] triangles
+        {
+            get { return (int[])indices.Clone(); }
+            set { indices = (int[])value.Clone(); }
+        }
+
+        // Local AABB of the vertices, computed when read.
+        public Bounds bounds => Bounds.Around(points);
+
+        internal Vector3[] Points => points;
+        internal int[] Triangles => indices;
+
+        public void Clear()
+        {
+            points = new Vector3[0];
+            indices = new int[0];
+        }
+
+        // Nothing reads normals.
+        public void RecalculateNormals()
+        {
+        }
+
+        // bounds is always computed from the current vertices.
+        public void RecalculateBounds()
+        {
+        }
+
+        // One mesh holding every instance's vertices, moved by the instance's matrix.
+        public void CombineMeshes(CombineInstance[] combine)
+        {
+            List<Vector3> allPoints = new List<Vector3>();
+            List<int> allIndices = new List<int>();
+            foreach (CombineInstance instance in combine)
+            {
+                int offset = allPoints.Count;
+                foreach (Vector3 point in instance.mesh.points)
+                {
+                    allPoints.Add(instance.transform.MultiplyPoint3x4(point));
+                }
+                foreach (int index in instance.mesh.indices)
+                {
+                    allIndices.Add(index + offset);
+                }
+            }
+            points = allPoints.ToArray();
+            indices = allIndices.ToArray();
+        }
+    }
+
+    public struct CombineInstance
+    {
+        public Mesh mesh { get; set; }
+        public Matrix4x4 transform { get; set; }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+
+        // The renderer whose material getter made this copy (a cloned renderer makes its own).
+        internal Renderer instancedBy;
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            shader = source.shader;
+            color = source.color;
+            floats = new Dictionary<string, float>(source.floats);
+        }
+
+        public Shader shader { get; set; }
+        public Color color { get; set; } = Color.white;
+
+        public void SetFloat(string propertyName, float value)
+        {
+            floats[propertyName] = value;
+        }
+
+        public float GetFloat(string propertyName)
+        {
+            float value;
+            return floats.TryGetValue(propertyName, out value) ? value : 0f;
+        }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string shaderName)
+        {
+            return new Shader { name = shaderName };
+        }
+    }
+
+    public class Sprite : Object
+    {
+    }
+
+    // No animation runs; triggers and plays are accepted and dropped.
+    public class Animator : Behaviour
+    {
+        public void SetTrigger(string triggerName)
+        {
+        }
+
+        public void Play(int stateNameHash)
+        {
+        }
+
+        public void Play(string stateName)
+        {
+        }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+    }
+}
