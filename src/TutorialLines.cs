@@ -166,7 +166,9 @@ public class TutorialLines : MonoBehaviour
     private IEnumerator Complete()
     {
         // The player halts while "Well Done!" shows (Snake.OnGameStopped acts in the tutorial).
+        // Paused, it stays halted when the speed burst of its last eat comes (Snake.Boost).
         GameManager.Instance.player.OnGameStopped();
+        GameManager.Instance.PauseGame();
         targetIndicator.gameObject.SetActive(false);
         UIManager.Instance.tutorialPanel.TutorialTextCloseAnim();
         UIManager.Instance.tutorialPanel.ShowTutorialFinishText();
