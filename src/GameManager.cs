@@ -840,13 +840,18 @@ public class GameManager : MonoBehaviour
     public void OnEnable()
     {
         // The rewarded handler is subscribed only while enabled. The interstitial handler is
-        // subscribed once in Awake and never removed.
+        // subscribed once in Awake and removed when this instance is destroyed.
         TransportLayer.AdManager.OnRewardedVideoShowEvent += AdManager_OnRewardedAdResultCall;
     }
 
     public void OnDisable()
     {
         TransportLayer.AdManager.OnRewardedVideoShowEvent -= AdManager_OnRewardedAdResultCall;
+    }
+
+    private void OnDestroy()
+    {
+        TransportLayer.AdManager.OnInterstitialShowEvent -= OnInterstitialShowEventCall;
     }
 
     public class BodyGainRatioPoint

@@ -19,10 +19,8 @@ public class PoolManager : MonoBehaviour
 
         public void InitializePool(Transform parent)
         {
-            // The holder stays inactive, so waiting copies never run Awake or OnEnable.
             holder = new GameObject("[" + name + "]").transform;
             holder.SetParent(parent);
-            holder.gameObject.SetActive(false);
 
             passiveObjects = new List<GameObject>();
             for (int i = 0; i < initialSize; i++)
@@ -33,8 +31,10 @@ public class PoolManager : MonoBehaviour
 
         public GameObject CreateObject()
         {
-            var obj = Instantiate(prefab, holder);
+            // Made active, as SkinPoolManager does, so each copy runs Awake once before it waits.
+            var obj = Instantiate(prefab);
             obj.SetActive(false);
+            obj.transform.SetParent(holder, false);
             return obj;
         }
 

@@ -613,10 +613,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys everything at once without messages and clears scenes, tweens, time, input and quit.</summary>
+        /// <summary>Destroys everything at once (OnDisable and OnDestroy run) and clears scenes, tweens, time, input and quit.</summary>
         public static void Reset()
         {
-            DestroyAll(false);
+            DestroyAll(true);
             scenes.Clear();
             pendingScene = -1;
             fixedAccumulator = 0;
