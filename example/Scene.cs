@@ -1,8 +1,6 @@
 // The game's scene, built in code the way the engine would load it: objects named after the fields that hold
 // them, the game's components on them, their fields wired; then the roots are activated in script order.
 using System.Collections.Generic;
-using RuntimeInspectorNamespace;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static Wire;
@@ -57,13 +55,17 @@ public static class GameScene
         gm.remoteAdGoalParametersConfig = Remote<RemoteAdGoalParametersConfig>(gm, "AdGoalParameters");
 
         Configure(gm.gameConfig);
-        for (int i = 0; i < 6; i++)
+        // Six Elimination levels (its duels pick among the first five, Classic and the menu use level 4), two
+        // Solo Run maps, and the tutorial's numbers (its map is under the tutorial's root).
+        gm.gameConfig.levels = new GameManager.Level[6];
+        for (int i = 0; i < gm.gameConfig.levels.Length; i++)
         {
-            gm.gameConfig.levels = Append(gm.gameConfig.levels, Level(levels.transform, "Level" + i, new Vector3(i * 200f, 0f, 0f)));
+            gm.gameConfig.levels[i] = Level(levels.transform, "Level" + i, new Vector3(i * 200f, 0f, 0f));
         }
-        for (int i = 0; i < 2; i++)
+        gm.gameConfig.freeModeLevels = new GameManager.Level[2];
+        for (int i = 0; i < gm.gameConfig.freeModeLevels.Length; i++)
         {
-            gm.gameConfig.freeModeLevels = Append(gm.gameConfig.freeModeLevels, Level(levels.transform, "FreeModeLevel" + i, new Vector3(i * 200f, 0f, 400f)));
+            gm.gameConfig.freeModeLevels[i] = Level(levels.transform, "FreeModeLevel" + i, new Vector3(i * 200f, 0f, 400f));
         }
         gm.gameConfig.tutorialLevel = LevelNumbers("Tutorial");
         gm.gameConfig.tutorialLevel.startLevel = 30;
@@ -109,12 +111,6 @@ public static class GameScene
         return remote;
     }
 
-    private static T[] Append<T>(T[] array, T item)
-    {
-        var list = new List<T>(array ?? new T[0]) { item };
-        return list.ToArray();
-    }
-
     private static GameManager.SnakeProperties Properties(Color color)
     {
         return new GameManager.SnakeProperties
@@ -141,8 +137,6 @@ public static class GameScene
         c.multipleTargetingAreaFactor = 1f;
         c.multipleTargetingStartTime = 10f;
         c.maxJoystickSize = 150f;
-        c.levels = new GameManager.Level[0];
-        c.freeModeLevels = new GameManager.Level[0];
         c.tipTextArray = new[] { "Close a loop around targets to eat them!", "Bigger loops eat more at once.", "Stay out of the bottom places!" };
         c.bodyGainRatioArray = new[] { 1f, 0.8f, 0.6f, 0.4f, 0.3f };
         c.levelConfigList = new List<GameManager.LevelConfig>();
@@ -185,7 +179,7 @@ public static class GameScene
             {
                 if (x != 0 || z != 0)
                 {
-                    TargetObject(level.levelParent.transform, "Target", new Vector3(x * 14f, 1f, z * 14f), 1 + (x + z + 4) % 3, 10f + 5f * ((x * z + 4) % 4));
+                    TargetObject(level.levelParent.transform, "Target" + level.levelParent.transform.childCount, new Vector3(x * 14f, 1f, z * 14f), 1 + (x + z + 4) % 3, 10f + 5f * ((x * z + 4) % 4));
                 }
             }
         }
@@ -241,7 +235,10 @@ public static class GameScene
     private static void Wall(Transform parent, string name, Vector3 position, Vector3 size)
     {
         GameObject wall = Obj(parent, name);
-        wall.tag = name.EndsWith("Edge") ? name : "Untagged";
+        if (name.EndsWith("Edge"))
+        {
+            wall.tag = name;
+        }
         wall.transform.localPosition = position;
         wall.AddComponent<BoxCollider>().size = size;
     }
@@ -265,18 +262,17 @@ public static class GameScene
         trigger.radius = 0.6f;
         trigger.gameObject.AddComponent<HeadTrigger>();
         snake.headTriggerCollider = trigger;
-        foreach (string crown in new[] { "goldCrown", "silverCrown", "bronzeCrown" })
-        {
-            var crownRenderer = Add<MeshRenderer>(head.transform, crown);
-            crownRenderer.material = Paint(Color.white);
-            typeof(Snake).GetField(crown).SetValue(snake, crownRenderer.gameObject);
-        }
         GameObject loop = Obj(root, "meshCollider");
         snake.meshCollider = loop.AddComponent<MeshCollider>();
         loop.AddComponent<MeshFilter>();
         snake.meshColliderRenderer = loop.AddComponent<MeshRenderer>();
         loop.AddComponent<MeshColliderDetector>();
-        return Fill(snake);
+        Fill(snake);
+        foreach (GameObject crown in new[] { snake.goldCrown, snake.silverCrown, snake.bronzeCrown })
+        {
+            crown.AddComponent<MeshRenderer>().material = Paint(Color.white);
+        }
+        return snake;
     }
 
     private static void Tutorial(GameManager gm, GameObject root)
