@@ -14,7 +14,7 @@ using UnityEngine.UI.Extensions;
 
 public static class Commands
 {
-    public const string Usage = "commands: tap NAME | type NAME TEXT | touch X Y | release | swipe PAGE | ad watch | ad close"
+    public const string Usage = "commands: tap NAME | type NAME [TEXT] | touch X Y | release | swipe PAGE | ad watch | ad close"
         + " | pick PATH | cancel | back | wait SECONDS | screen | quit";
 
     // Runs one command line and returns what it prints (empty when nothing).
@@ -34,8 +34,9 @@ public static class Commands
                 case "tap/1":
                     output = Tap(words[1]);
                     break;
+                case "type/1":
                 case "type/2":
-                    output = Type(words[1], words[2]);
+                    output = Type(words[1], words.Length > 2 ? words[2] : "");
                     break;
                 case "touch/2":
                     Input.SetTouch(new Vector2(Number(words[1]), Number(words[2])));
