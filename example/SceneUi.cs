@@ -14,7 +14,6 @@ public static class GameUi
         var ui = canvas.AddComponent<UIManager>();
 
         var first = NewPanel<FirstPanel>(c, "firstPanel", Panel.Type.First);
-        Label(Group(first, "title"), "titleText", "Snake Loop");
         Fill(first);
 
         var main = NewPanel<MainPanel>(c, "mainPanel", Panel.Type.Main);
