@@ -90,6 +90,7 @@ public static class GameUi
             game.leaderboardSkullRectTransformArray[i].gameObject.AddComponent<Image>();
         }
         ui.gamePanel = Fill(game);
+        game.playersLeftText.gameObject.SetActive(false);
 
         var timeOut = NewPanel<TimeOutPanel>(c, "timeOutPanel", Panel.Type.TimeOut);
         Group(timeOut, "bannerObject", "bannerLevelText", "completedText");
