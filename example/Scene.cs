@@ -140,7 +140,7 @@ public static class GameScene
         c.tipTextArray = new[] { "Close a loop around targets to eat them!", "Bigger loops eat more at once.", "Stay out of the bottom places!" };
         c.bodyGainRatioArray = new[] { 1f, 0.8f, 0.6f, 0.4f, 0.3f };
         c.levelConfigList = new List<GameManager.LevelConfig>();
-        foreach (int players in new[] { 8, 7, 6, 5, 4, 3 })
+        foreach (int players in new[] { 8, 7, 6, 5, 4, 2 })
         {
             c.levelConfigList.Add(new GameManager.LevelConfig { playerCount = players, limitScoreForLoserAI = 1000 * (10 - players), roundTime = 45f });
         }

@@ -77,8 +77,8 @@ public static class GameUi
         Group(game, "freeModeObjects", "percentageText", "barFrontImage", "barBottomImage", "hiddenBarImage");
         Group(game, "classicModeObjects", "leaderboard", "playersLeftText", "remainingCountText", "timerParent");
         Group(game, "leaderboard", "leaderboardPositionArray", "leaderboardSkullRectTransformArray", "idleLeaderboardItems");
-        Group(game, "timerParent", "timerText", "timerBackgroundImage", "timerSkullBackgroundImage", "timeIconImage");
-        Group(game, "classicTimerObject", "classicTimerText", "timerNameText", "classicTimerRectTransform");
+        Group(game, "timerParent", "timerText", "timerNameText", "timerBackgroundImage", "timerSkullBackgroundImage", "timeIconImage");
+        Group(game, "classicTimerObject", "classicTimerText", "classicTimerRectTransform");
         Group(game, "tipBannerObject", "tipText");
         Group(game, "earnedBadgeObject", "earnedBadgeImage", "earnedBadgeNameText");
         Group(game, "warningTimeParentRectTransform", "warningTimeImage", "warningTimerText", "warningTimeBackground");
