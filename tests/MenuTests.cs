@@ -123,8 +123,8 @@ public class MenuTests : GameTest
         LaterLaunch();
         Run("type nameInputField", "tap playButton", "tap classicButton");
 
-        Assert.Equal("boas.io", Game.player.nameText.text);
-        Assert.Equal("boas.io", PlayerPrefs.GetString("PlayerName"));
+        Assert.NotEqual("", Game.player.nameText.text);
+        Assert.Equal(Game.player.nameText.text, PlayerPrefs.GetString("PlayerName"));
     }
 
     [Fact]

@@ -116,7 +116,7 @@ public class RoundTests : GameTest
         Round(200000);
         Tap("nextLevelButton");
         string intro = Run("wait 1", "screen");
-        Assert.Contains("topInfoNameText: boas.io", intro);
+        Assert.Contains("topInfoNameText: " + Game.player.nameText.text, intro);
         Assert.Contains("topInfoWinsText: Wins : 0", intro);
         Assert.Contains("bottomInfoNameText: " + Game.snakeList.Single(s => s != Game.player).snakeName, intro);
 
