@@ -177,7 +177,7 @@ public class PlayTests : GameTest
         string screen = Run("screen");
         Assert.Contains("[Game] gamePanel (top)", screen);
         Assert.Contains("playersLeftText: 7 players left!", screen);
-        Assert.Contains("revivedText: boas.io revived", screen);
+        Assert.Contains("revivedText: " + Game.player.nameText.text + " revived", screen);
         Assert.Contains("thanksText: Thanks!", screen);
         Assert.Equal("Level1", Map.levelName);
     }
@@ -230,20 +230,60 @@ public class PlayTests : GameTest
         Assert.DoesNotContain("[Revive]", screen);
     }
 
-    // A Classic round of 6.5 s, rivals without off-screen credits, won by the loop round the rock.
-    private string WinClassicRound()
+    // A round of 6.5 s, rivals without off-screen credits, won by the loop round the rock.
+    private string WinRound(string modeButton)
     {
         Remote.oneLevelModeRoundTime = 6.5f;
-        GameManager.remoteConfigManager.levelConfigData.levelConfigList.ForEach(level => level.limitScoreForLoserAI = 0);
-        return Printed(new[] { "tap playButton", "tap classicButton", "wait 3", Centre, "wait 3.25" }.Concat(RockLoop).Concat(new[] { "wait 1.5" }).ToArray());
+        GameManager.remoteConfigManager.levelConfigData.levelConfigList.ForEach(level => { level.roundTime = 6.5f; level.limitScoreForLoserAI = 0; });
+        return Printed(new[] { "tap playButton", "tap " + modeButton, "wait 3", Centre, "wait 3.25" }.Concat(RockLoop).Concat(new[] { "wait 1.5" }).ToArray());
     }
 
     [Fact]
-    public void ProbeClaim()
+    public void WinnerClaimsABadgeByAdAndSeesItOnceThenBesideTheName()
     {
         AtMainMenu();
-        string printed = WinClassicRound();
-        Console.Error.WriteLine(printed.Contains("leaderboard_classic") + " " + Save.totalWinsInClassicMode + " " + Game.playerPlacement);
-        for (int i = 0; i < 5; i++) Console.Error.WriteLine(Run("screen", "wait 1"));
+        Assert.Contains("[social] ReportScore 1 leaderboard_classic_wins", WinRound("classicButton"));
+        Assert.Equal(1, Save.totalWinsInClassicMode);
+        Assert.Contains("badgeNameText: Hatchling Badge", Run("wait 3", "screen"));
+
+        Run("tap claimBadgeButton", "ad watch", "wait 1");
+        Assert.Contains(1, Save.unlockedBadgeIndexList);
+        Assert.Equal(1, Save.equippedBadgeIndex);
+        Assert.Equal(2, Save.nextBadgeQuestIndex);
+        string screen = Run("screen");
+        Assert.Contains("[Main] mainPanel (top)", screen);
+        Assert.Contains("earnedBadgeNameText: Hatchling", screen);
+        Assert.Contains("badgeNameText: Hatchling", screen);
+
+        Run("wait 2", "tap playButton", "tap exitButton", "wait 0.5");
+        Assert.DoesNotContain("earnedBadgeNameText", Run("screen"));
+
+        Run("tap playButton", "tap soloRunButton", "wait 1");
+        Assert.DoesNotContain("earnedBadgeNameText", Run("screen"));
+        Assert.True(Game.player.badgeSpriteRenderer.gameObject.activeInHierarchy);
+        Assert.Same(Game.gameConfig.badgeQuestList[1].badgeInGameSprite, Game.player.badgeSpriteRenderer.sprite);
+    }
+
+    [Fact]
+    public void PassingUpTheLastChanceSkipsTheBadge()
+    {
+        AtMainMenu();
+        // The badge was offered after an earlier round and passed up: this offer is the last.
+        Game.canShowClaimReward = true;
+        WinRound("eliminationButton");
+        Assert.Contains("Last Chance!", Run("wait 8", "screen"));
+
+        Assert.Contains("[ads] Interstitial ad shown and closed", Printed("tap nextLevelButton", "wait 1"));
+        Assert.Equal(2, Save.nextBadgeQuestIndex);
+        Assert.DoesNotContain(1, Save.unlockedBadgeIndexList);
+        Assert.Contains("playersLeftText: 7 players left!", Run("screen"));
+    }
+
+    [Fact]
+    public void MenuShowsTheBannerAfterEightSeconds()
+    {
+        AtMainMenu();
+        Assert.DoesNotContain("[ads] Banner shown", Printed("wait 7.5"));
+        Assert.Contains("[ads] Banner shown: banner-unit", Printed("wait 1"));
     }
 }
