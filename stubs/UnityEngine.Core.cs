@@ -71,12 +71,29 @@ namespace UnityEngine
         }
 
         /// <summary>Only objects active in the hierarchy.</summary>
-        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (Object o in EngineLoop.AllOfType(typeof(T)))
+            {
+                if (EngineLoop.IsFindable(o))
+                {
+                    return (T)o;
+                }
+            }
+            return null;
+        }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            return EngineLoop.objects.Where(go => !go.destroyed && go.activeInHierarchy)
-                .SelectMany(go => go.componentList.Prepend<Object>(go)).OfType<T>().ToArray();
+            List<T> found = new List<T>();
+            foreach (Object o in EngineLoop.AllOfType(typeof(T)))
+            {
+                if (EngineLoop.IsFindable(o))
+                {
+                    found.Add((T)o);
+                }
+            }
+            return found.ToArray();
         }
     }
 
@@ -99,6 +116,7 @@ namespace UnityEngine
             this.name = name;
             transformComponent = (Transform)CreateComponent(typeof(Transform));
             EngineLoop.objects.Add(this);
+            EngineLoop.typeCache.Clear();
             foreach (Type type in components)
             {
                 AddComponent(type);
@@ -161,6 +179,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
             componentList.Add(c);
+            EngineLoop.typeCache.Clear();
             if (c is MonoBehaviour mb)
             {
                 EngineLoop.behaviours.Add(mb);
@@ -189,13 +208,36 @@ namespace UnityEngine
                 child.parentTransform = t;
             }
             componentList[0] = t;
+            EngineLoop.typeCache.Clear();
             transformComponent = t;
             old.destroyed = true;
             return t;
         }
 
-        public T GetComponent<T>() { return componentList.OfType<T>().FirstOrDefault(); }
-        public T[] GetComponents<T>() { return componentList.OfType<T>().ToArray(); }
+        public T GetComponent<T>()
+        {
+            foreach (Component c in componentList)
+            {
+                if (c is T found)
+                {
+                    return found;
+                }
+            }
+            return default(T);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> found = new List<T>();
+            foreach (Component c in componentList)
+            {
+                if (c is T t)
+                {
+                    found.Add(t);
+                }
+            }
+            return found.ToArray();
+        }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 
@@ -232,11 +274,12 @@ namespace UnityEngine
             bool received = false;
             foreach (Component c in componentList.ToArray())
             {
-                MethodInfo method = c is MonoBehaviour ? EngineLoop.FindMethod(c.GetType(), methodName) : null;
+                int parameters = 0;
+                MethodInfo method = c is MonoBehaviour ? EngineLoop.FindMethod(c.GetType(), methodName, out parameters) : null;
                 if (method != null && !c.destroyed)
                 {
                     received = true;
-                    EngineLoop.Call(c, method, method.GetParameters().Length == 0 ? null : new object[] { value });
+                    EngineLoop.Call(c, method, parameters == 0 ? null : new object[] { value });
                 }
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
@@ -559,7 +602,12 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<int, Action> scenes = new Dictionary<int, Action>();
-        static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
+        // Per class and message name: the receiving method, or null, with its parameter count.
+        static readonly Dictionary<Type, Dictionary<string, (MethodInfo, int)>> methodCache = new Dictionary<Type, Dictionary<string, (MethodInfo, int)>>();
+        // Per searched type: every object and component of it in FindObjectsOfType's order (objects, each followed by its
+        // components); cleared whenever an object or a component comes or goes.
+        internal static readonly Dictionary<Type, Object[]> typeCache = new Dictionary<Type, Object[]>();
+        static bool purgeNeeded;
         static int pendingScene = -1;
         static double fixedAccumulator;
         internal static int frameCount;
@@ -630,6 +678,39 @@ namespace UnityEngine
         }
 
         internal static void RequestLoad(int buildIndex) { pendingScene = buildIndex; }
+
+        internal static Object[] AllOfType(Type type)
+        {
+            Object[] all;
+            if (!typeCache.TryGetValue(type, out all))
+            {
+                List<Object> found = new List<Object>();
+                foreach (GameObject go in objects)
+                {
+                    if (type.IsInstanceOfType(go))
+                    {
+                        found.Add(go);
+                    }
+                    foreach (Component c in go.componentList)
+                    {
+                        if (type.IsInstanceOfType(c))
+                        {
+                            found.Add(c);
+                        }
+                    }
+                }
+                all = found.ToArray();
+                typeCache[type] = all;
+            }
+            return all;
+        }
+
+        // On an object that is not destroyed and is active in the hierarchy.
+        internal static bool IsFindable(Object o)
+        {
+            GameObject go = o as GameObject ?? ((Component)o).owner;
+            return !go.destroyed && go.activeInHierarchy;
+        }
 
         internal static void RequestQuit()
         {
@@ -734,8 +815,9 @@ namespace UnityEngine
         // Messages go to MonoBehaviours only.
         static void Send(Behaviour b, string message)
         {
-            MethodInfo method = b is MonoBehaviour ? FindMethod(b.GetType(), message) : null;
-            if (method != null && method.GetParameters().Length == 0)
+            int parameters = 0;
+            MethodInfo method = b is MonoBehaviour ? FindMethod(b.GetType(), message, out parameters) : null;
+            if (method != null && parameters == 0)
             {
                 Call(b, method, null);
             }
@@ -743,11 +825,18 @@ namespace UnityEngine
 
         // The method of that name on the class or its nearest base declaring it, private or public; one without
         // parameters is preferred to one with a single parameter.
-        internal static MethodInfo FindMethod(Type type, string name)
+        internal static MethodInfo FindMethod(Type type, string name, out int parameters)
         {
-            MethodInfo found;
-            if (!methodCache.TryGetValue((type, name), out found))
+            Dictionary<string, (MethodInfo, int)> byName;
+            if (!methodCache.TryGetValue(type, out byName))
             {
+                byName = new Dictionary<string, (MethodInfo, int)>();
+                methodCache[type] = byName;
+            }
+            (MethodInfo, int) cached;
+            if (!byName.TryGetValue(name, out cached))
+            {
+                MethodInfo found = null;
                 for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -759,9 +848,11 @@ namespace UnityEngine
                         }
                     }
                 }
-                methodCache[(type, name)] = found;
+                cached = (found, found == null ? 0 : found.GetParameters().Length);
+                byName[name] = cached;
             }
-            return found;
+            parameters = cached.Item2;
+            return cached.Item1;
         }
 
         internal static void Call(object target, MethodInfo method, object[] args)
@@ -889,6 +980,7 @@ namespace UnityEngine
                 {
                     DestroyComponent(c, true);
                     c.owner.componentList.Remove(c);
+                    typeCache.Clear();
                 }
             }
             else
@@ -908,6 +1000,7 @@ namespace UnityEngine
                 DestroyTree(child.gameObject, messages);
             }
             go.destroyed = true;
+            purgeNeeded = true;
         }
 
         static void DestroyComponent(Component c, bool messages)
@@ -929,6 +1022,7 @@ namespace UnityEngine
                 }
             }
             c.destroyed = true;
+            purgeNeeded = true;
         }
 
         static void DestroyAll(bool messages)
@@ -947,8 +1041,13 @@ namespace UnityEngine
 
         static void Purge()
         {
-            objects.RemoveAll(go => go.destroyed);
-            behaviours.RemoveAll(b => b.destroyed);
+            if (purgeNeeded)
+            {
+                purgeNeeded = false;
+                objects.RemoveAll(go => go.destroyed);
+                behaviours.RemoveAll(b => b.destroyed);
+                typeCache.Clear();
+            }
         }
     }
 

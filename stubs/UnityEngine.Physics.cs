@@ -7,13 +7,15 @@ namespace UnityEngine
     public static class Physics
     {
         private static HashSet<(int, int)> contacts = new HashSet<(int, int)>();
+        private static HashSet<(int, int)> spareContacts = new HashSet<(int, int)>();
 
         // One fixed step: move the rigidbodies, then report the collider pairs that start to touch.
         public static void Simulate(float step)
         {
-            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+            foreach (Object o in EngineLoop.AllOfType(typeof(Rigidbody)))
             {
-                if (body.velocity != Vector3.zero)
+                Rigidbody body = (Rigidbody)o;
+                if (body.velocity != Vector3.zero && EngineLoop.IsFindable(body))
                 {
                     body.transform.position += body.velocity * step;
                 }
@@ -34,7 +36,8 @@ namespace UnityEngine
             }
             Array.Sort(startX, order);
 
-            HashSet<(int, int)> touching = new HashSet<(int, int)>();
+            HashSet<(int, int)> touching = spareContacts;
+            touching.Clear();
             List<(Collider, Collider)> started = new List<(Collider, Collider)>();
             for (int a = 0; a < count && shapes[order[a]] != null; a++)
             {
@@ -55,6 +58,7 @@ namespace UnityEngine
                     }
                 }
             }
+            spareContacts = contacts;
             contacts = touching;
 
             foreach ((Collider first, Collider second) in started)
@@ -140,10 +144,12 @@ namespace UnityEngine
 
         private static List<Collider> LiveColliders(int layerMask)
         {
-            List<Collider> live = new List<Collider>();
-            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            Object[] all = EngineLoop.AllOfType(typeof(Collider));
+            List<Collider> live = new List<Collider>(all.Length);
+            foreach (Object o in all)
             {
-                if (collider.enabled && ((1 << collider.gameObject.layer) & layerMask) != 0)
+                Collider collider = (Collider)o;
+                if (collider.enabled && ((1 << collider.gameObject.layer) & layerMask) != 0 && EngineLoop.IsFindable(collider))
                 {
                     live.Add(collider);
                 }
@@ -500,13 +506,19 @@ namespace UnityEngine
         // World AABB of this local box's eight corners under the matrix.
         internal Bounds Transformed(Matrix4x4 matrix)
         {
-            Vector3[] corners = new Vector3[8];
+            // As Around(corners) would, without the array.
+            Bounds box = new Bounds();
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z);
-                corners[i] = matrix.MultiplyPoint3x4(middle + corner);
+                Vector3 point = matrix.MultiplyPoint3x4(middle + corner);
+                if (i == 0)
+                {
+                    box = new Bounds(point, Vector3.zero);
+                }
+                box.Encapsulate(point);
             }
-            return Around(corners);
+            return box;
         }
     }
 

@@ -12,27 +12,6 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
-        // The first enabled camera tagged "MainCamera", else the first enabled camera (active objects only).
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (Camera camera in FindObjectsOfType<Camera>())
-                {
-                    if (camera.enabled && camera.gameObject.CompareTag("MainCamera"))
-                    {
-                        return camera;
-                    }
-                    if (camera.enabled && first == null)
-                    {
-                        first = camera;
-                    }
-                }
-                return first;
-            }
-        }
-
         // x and y in 0..1 across the view, z the distance in front of the camera.
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -104,9 +83,10 @@ namespace UnityEngine
             get
             {
                 Vector3 center = bounds.center;
-                foreach (Camera camera in FindObjectsOfType<Camera>())
+                foreach (Object o in EngineLoop.AllOfType(typeof(Camera)))
                 {
-                    if (camera.enabled && camera.Sees(center))
+                    Camera camera = (Camera)o;
+                    if (camera.enabled && EngineLoop.IsFindable(camera) && camera.Sees(center))
                     {
                         return true;
                     }
