@@ -173,29 +173,31 @@ public static class GameScene
         Transform root = Obj(levels, name).transform;
         root.position = origin;
         level.levelParent = Obj(root, "levelParent");
+        Transform targets = level.levelParent.transform;
         for (int x = -2; x <= 2; x++)
         {
             for (int z = -2; z <= 2; z++)
             {
                 if (x != 0 || z != 0)
                 {
-                    TargetObject(level.levelParent.transform, "Target" + level.levelParent.transform.childCount, new Vector3(x * 14f, 1f, z * 14f), 1 + (x + z + 4) % 3, 10f + 5f * ((x * z + 4) % 4));
+                    TargetObject(targets, "Target" + targets.childCount, new Vector3(x * 14f, 1f, z * 14f), 1 + (x + z + 4) % 3, 10f + 5f * ((x * z + 4) % 4));
                 }
             }
         }
-        Target rock = TargetObject(level.levelParent.transform, "BigRock", Vector3.up * 2f, 4, 100f);
+        Target rock = TargetObject(targets, "BigRock", Vector3.up * 2f, 4, 100f);
         rock.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 6f, 2f);
         for (int i = 0; i < 2; i++)
         {
-            Obj(level.levelParent.transform, "TargetIcon" + i).AddComponent<TargetIcon>().transform.localPosition = new Vector3(i * 14f - 7f, 5f, 7f);
+            Obj(targets, "TargetIcon" + i).AddComponent<TargetIcon>().transform.localPosition = new Vector3(i * 14f - 7f, 5f, 7f);
         }
 
         level.levelStaticObjectsParent = Obj(root, "levelStaticObjectsParent");
-        Wall(level.levelStaticObjectsParent.transform, "TopEdge", new Vector3(0f, 2f, 46f), new Vector3(96f, 4f, 2f));
-        Wall(level.levelStaticObjectsParent.transform, "BottomEdge", new Vector3(0f, 2f, -46f), new Vector3(96f, 4f, 2f));
-        Wall(level.levelStaticObjectsParent.transform, "LeftEdge", new Vector3(-46f, 2f, 0f), new Vector3(2f, 4f, 96f));
-        Wall(level.levelStaticObjectsParent.transform, "RightEdge", new Vector3(46f, 2f, 0f), new Vector3(2f, 4f, 96f));
-        Wall(level.levelStaticObjectsParent.transform, "Rock", new Vector3(21f, 1f, -35f), new Vector3(3f, 2f, 3f));
+        Transform statics = level.levelStaticObjectsParent.transform;
+        Wall(statics, "TopEdge", new Vector3(0f, 2f, 46f), new Vector3(96f, 4f, 2f));
+        Wall(statics, "BottomEdge", new Vector3(0f, 2f, -46f), new Vector3(96f, 4f, 2f));
+        Wall(statics, "LeftEdge", new Vector3(-46f, 2f, 0f), new Vector3(2f, 4f, 96f));
+        Wall(statics, "RightEdge", new Vector3(46f, 2f, 0f), new Vector3(2f, 4f, 96f));
+        Wall(statics, "Rock", new Vector3(21f, 1f, -35f), new Vector3(3f, 2f, 3f));
 
         level.spawnPointParent = Obj(root, "spawnPointParent").transform;
         for (int i = 0; i < 8; i++)

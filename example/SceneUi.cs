@@ -1,9 +1,7 @@
 // The scene's canvas: UIManager and every panel the game opens, each with the buttons, texts and images its
 // code reads, grouped where the code shows and hides them together.
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using static Wire;
 
 public static class GameUi

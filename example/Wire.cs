@@ -157,7 +157,7 @@ public static class Wire
         {
             return go.AddComponent<RectTransform>();
         }
-        if (type == typeof(Transform) || type == typeof(RectTransform))
+        if (type == typeof(Transform))
         {
             return go.transform;
         }

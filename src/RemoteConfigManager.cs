@@ -96,56 +96,34 @@ public class RemoteConfigManager
 
     public string GameConfigEncryptedString
     {
-        set
-        {
-            if (!String.IsNullOrEmpty(value))
-            {
-                gameConfigData = JsonUtility.FromJson<GameSettings>(value);
-            }
-        }
+        set { Parse(value, ref gameConfigData); }
     }
 
     public string AIConfigEncryptedString
     {
-        set
-        {
-            if (!String.IsNullOrEmpty(value))
-            {
-                AIConfigData = JsonUtility.FromJson<AISettings>(value);
-            }
-        }
+        set { Parse(value, ref AIConfigData); }
     }
 
     public string AIVersusConfigEncryptedString
     {
-        set
-        {
-            if (!String.IsNullOrEmpty(value))
-            {
-                AIVersusConfigData = JsonUtility.FromJson<AIVersusSettings>(value);
-            }
-        }
+        set { Parse(value, ref AIVersusConfigData); }
     }
 
     public string LevelConfigEncryptedString
     {
-        set
-        {
-            if (!String.IsNullOrEmpty(value))
-            {
-                levelConfigData = JsonUtility.FromJson<LevelSettings>(value);
-            }
-        }
+        set { Parse(value, ref levelConfigData); }
     }
 
     public string AdGoalParametersConfigEncryptedString
     {
-        set
+        set { Parse(value, ref adGoalParametersConfigData); }
+    }
+
+    private static void Parse<T>(string json, ref T data)
+    {
+        if (!String.IsNullOrEmpty(json))
         {
-            if (!String.IsNullOrEmpty(value))
-            {
-                adGoalParametersConfigData = JsonUtility.FromJson<AppTrackingAnalyticUtility.AdGoalParameters>(value);
-            }
+            data = JsonUtility.FromJson<T>(json);
         }
     }
 }

@@ -22,10 +22,9 @@ public class UIManager : MonoBehaviour
     public OfferSkinPanel offerSkinPanel;
 
     /// <summary>
-    /// Every panel ShowPanel can open, found by its panelType. Left empty, it is filled with the
-    /// panels under this object.
+    /// Every panel ShowPanel can open, found by its panelType: the panels under this object.
     /// </summary>
-    public List<Panel> panels = new List<Panel>();
+    private List<Panel> panels = new List<Panel>();
 
     private Panel currentPanel;
     private List<Panel> popups = new List<Panel>();
@@ -43,10 +42,7 @@ public class UIManager : MonoBehaviour
             return;
         }
 
-        if (panels.Count == 0)
-        {
-            panels.AddRange(GetComponentsInChildren<Panel>(true));
-        }
+        panels.AddRange(GetComponentsInChildren<Panel>(true));
     }
 
     /// <summary>

@@ -109,8 +109,6 @@ namespace UnityEngine
         internal bool active = true;
         Transform transformComponent;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -296,11 +294,9 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
         public override string name { get { return owner.name; } set { owner.name = value; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
         public bool CompareTag(string tag) { return owner.tag == tag; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
@@ -308,26 +304,11 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool enabledField = true;
         internal bool awoken;
         internal bool onEnableCalled;
         internal bool started;
 
-        /// <summary>Changing it on an active object sends OnEnable / OnDisable.</summary>
-        public bool enabled
-        {
-            get { return enabledField; }
-            set
-            {
-                if (enabledField != value)
-                {
-                    enabledField = value;
-                    EngineLoop.Refresh(this);
-                }
-            }
-        }
-
-        public bool isActiveAndEnabled { get { return enabledField && owner.activeInHierarchy; } }
+        public bool isActiveAndEnabled { get { return owner.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -386,7 +367,6 @@ namespace UnityEngine
         public Transform parent { get { return parentTransform; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
         public void SetAsFirstSibling() { MoveInSiblings(0); }
         public void SetAsLastSibling() { MoveInSiblings(int.MaxValue); }
@@ -478,7 +458,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotationValue) * (point - localPositionValue), localScaleValue);
         }
 
-
         public void LookAt(Transform target) { LookAt(target.position); }
 
         public void LookAt(Vector3 worldPosition)
@@ -511,7 +490,7 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
         public Vector2 anchoredPosition
@@ -615,16 +594,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         public static void RegisterScene(int buildIndex, Action build) { scenes[buildIndex] = build; }
-
-        /// <summary>Frames of 1/60 s until that much game time has passed.</summary>
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Ceiling(seconds * 60.0 - 1e-6);
-            for (int i = 0; i < frames; i++)
-            {
-                Frame();
-            }
-        }
 
         public static void Frame()
         {
@@ -741,7 +710,7 @@ namespace UnityEngine
             }
         }
 
-        // Each behaviour still active and enabled when its turn comes.
+        // Each behaviour still active when its turn comes.
         static void ForLive(MonoBehaviour[] snapshot, Action<MonoBehaviour> action)
         {
             foreach (MonoBehaviour b in snapshot)
@@ -762,7 +731,6 @@ namespace UnityEngine
             }
         }
 
-
         // Awake at the first activation, then OnEnable / OnDisable as the component becomes live or not.
         internal static void Refresh(Behaviour b)
         {
@@ -781,7 +749,7 @@ namespace UnityEngine
             {
                 mb.StopAllCoroutines();
             }
-            bool live = b.enabledField && active && !b.destroyed;
+            bool live = active && !b.destroyed;
             if (live && !b.onEnableCalled)
             {
                 b.onEnableCalled = true;
@@ -1121,10 +1089,6 @@ namespace UnityEngine
         // with values, strings, engine objects, arrays and lists copied and other references left as constructed.
         static void CopyFields(Component source, Component clone, Dictionary<Object, Object> map)
         {
-            if (source is Behaviour b)
-            {
-                ((Behaviour)clone).enabledField = b.enabledField;
-            }
             for (Type t = source.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Transform); t = t.BaseType)
             {
                 bool engineType = t.Assembly == typeof(Object).Assembly;

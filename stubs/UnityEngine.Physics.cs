@@ -122,9 +122,7 @@ namespace UnityEngine
                 {
                     Rigidbody body = collider.attachedRigidbody;
                     RaycastHit hit = new RaycastHit();
-                    hit.collider = collider;
                     hit.transform = body != null ? body.transform : collider.transform;
-                    hit.point = PhysicsShape.Closest(shape.box, center + direction * enter);
                     hit.distance = enter;
                     hits.Add(hit);
                 }
@@ -348,8 +346,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Transform transform { get; internal set; }
-        public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
     }
 
@@ -363,7 +359,6 @@ namespace UnityEngine
 
         public Collider collider { get; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public class Rigidbody : Component
@@ -407,25 +402,23 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override PhysicsShape GetShape()
         {
-            return PhysicsShape.Box(new Bounds(center, size).Transformed(transform.localToWorldMatrix));
+            return PhysicsShape.Box(new Bounds(Vector3.zero, size).Transformed(transform.localToWorldMatrix));
         }
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
 
         internal override PhysicsShape GetShape()
         {
             Vector3 scale = transform.lossyScale;
             float largest = Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
-            return PhysicsShape.Sphere(transform.localToWorldMatrix.MultiplyPoint3x4(center), radius * largest);
+            return PhysicsShape.Sphere(transform.localToWorldMatrix.MultiplyPoint3x4(Vector3.zero), radius * largest);
         }
     }
 
@@ -435,7 +428,6 @@ namespace UnityEngine
 
         public Mesh sharedMesh
         {
-            get { return mesh; }
             set
             {
                 mesh = value;
@@ -470,9 +462,9 @@ namespace UnityEngine
             half = size * 0.5f;
         }
 
-        public Vector3 center { get { return middle; } set { middle = value; } }
-        public Vector3 extents { get { return half; } set { half = value; } }
-        public Vector3 size { get { return half * 2f; } set { half = value * 0.5f; } }
+        public Vector3 center => middle;
+        public Vector3 extents => half;
+        public Vector3 size => half * 2f;
         public Vector3 min => middle - half;
         public Vector3 max => middle + half;
 
@@ -531,8 +523,8 @@ namespace UnityEngine
             distance = -Vector3.Dot(unit, inPoint);
         }
 
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
+        public Vector3 normal { get; }
+        public float distance { get; }
 
         public float GetDistanceToPoint(Vector3 point)
         {

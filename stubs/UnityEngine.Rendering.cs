@@ -7,9 +7,9 @@ namespace UnityEngine
     // A perspective camera looking down its local +Z; the screen is Screen.width x Screen.height.
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
         // x and y in 0..1 across the view, z the distance in front of the camera.
@@ -22,13 +22,6 @@ namespace UnityEngine
             float z = Vector3.Dot(offset, rotation * Vector3.forward);
             float halfHeight = z * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
             return new Vector3(0.5f + 0.5f * x / (halfHeight * aspect), 0.5f + 0.5f * y / halfHeight, z);
-        }
-
-        // Pixels from the bottom-left corner of the screen, z the distance in front of the camera.
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 viewport = WorldToViewportPoint(position);
-            return new Vector3(viewport.x * Screen.width, viewport.y * Screen.height, viewport.z);
         }
 
         internal bool Sees(Vector3 position)
@@ -44,12 +37,6 @@ namespace UnityEngine
         private Material shared;
 
         public bool enabled { get; set; } = true;
-
-        public Material sharedMaterial
-        {
-            get { return shared; }
-            set { shared = value; }
-        }
 
         // The first read gives this renderer its own copy of the shared material and keeps using it.
         public Material material
@@ -71,13 +58,13 @@ namespace UnityEngine
             get
             {
                 MeshFilter filter = GetComponent<MeshFilter>();
-                Mesh mesh = filter != null ? filter.sharedMesh : null;
+                Mesh mesh = filter != null ? filter.mesh : null;
                 Bounds local = mesh != null && mesh.Points.Length > 0 ? mesh.bounds : new Bounds(Vector3.zero, Vector3.one);
                 return local.Transformed(transform.localToWorldMatrix);
             }
         }
 
-        // Seen when the centre of its bounds is in the view of an enabled camera on an active object.
+        // Seen when the centre of its bounds is in the view of a camera on an active object.
         public bool isVisible
         {
             get
@@ -86,7 +73,7 @@ namespace UnityEngine
                 foreach (Object o in EngineLoop.AllOfType(typeof(Camera)))
                 {
                     Camera camera = (Camera)o;
-                    if (camera.enabled && EngineLoop.IsFindable(camera) && camera.Sees(center))
+                    if (EngineLoop.IsFindable(camera) && camera.Sees(center))
                     {
                         return true;
                     }
@@ -103,24 +90,11 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class MeshFilter : Component
     {
-        private Mesh current;
-
-        public Mesh mesh
-        {
-            get { return current; }
-            set { current = value; }
-        }
-
-        public Mesh sharedMesh
-        {
-            get { return current; }
-            set { current = value; }
-        }
+        public Mesh mesh { get; set; }
     }
 
     public class Mesh : Object
@@ -128,16 +102,14 @@ namespace UnityEngine
         private Vector3[] points = new Vector3[0];
         private int[] indices = new int[0];
 
-        // Both arrays are copied in and out, as callers reuse theirs.
+        // Both arrays are copied in, as callers reuse theirs.
         public Vector3[] vertices
         {
-            get { return (Vector3[])points.Clone(); }
             set { points = (Vector3[])value.Clone(); }
         }
 
         public int[] triangles
         {
-            get { return (int[])indices.Clone(); }
             set { indices = (int[])value.Clone(); }
         }
 
@@ -193,8 +165,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-
         // The renderer whose material getter made this copy (a cloned renderer makes its own).
         internal Renderer instancedBy;
 
@@ -208,21 +178,14 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             color = source.color;
-            floats = new Dictionary<string, float>(source.floats);
         }
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
 
+        // Nothing reads shader values back.
         public void SetFloat(string propertyName, float value)
         {
-            floats[propertyName] = value;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            float value;
-            return floats.TryGetValue(propertyName, out value) ? value : 0f;
         }
     }
 
@@ -246,10 +209,6 @@ namespace UnityEngine
         }
 
         public void Play(int stateNameHash)
-        {
-        }
-
-        public void Play(string stateName)
         {
         }
     }
