@@ -52,6 +52,38 @@ public abstract class GameTest : IDisposable
         GameScene.Load();
     }
 
+    // A later launch with the tutorial done before: the main menu.
+    protected void ToMenu()
+    {
+        SaveManager.Instance.SetTutorialFinished();
+        Relaunch();
+    }
+
+    // What the game prints (the stand-ins, analytics) while it plays.
+    protected static string Printed(Action play)
+    {
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
+    }
+
+    // What the commands print, then what the game prints meanwhile.
+    protected string Printed(params string[] commands)
+    {
+        string output = null;
+        string printed = Printed(() => output = Run(commands));
+        return output + printed;
+    }
+
     protected static SaveState Save { get { return SaveManager.Instance.state; } }
 
     protected static GameManager Game { get { return GameManager.Instance; } }

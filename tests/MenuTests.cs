@@ -1,47 +1,22 @@
 // Jobs 1-7 (first launch, tutorial, main menu, rename, modes, start bigger), 35 (rate), 43-44 (settings, No Ads),
 // 47 (notification), 48 (back key), 49 (web and desktop entry points).
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class MenuTests : GameTest
 {
-    // What the game prints (SDK stand-ins, analytics) while it plays.
-    internal static string Printed(Action play)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try
-        {
-            play();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return printed.ToString();
-    }
-
-    // A later launch: the tutorial was done before.
-    private void LaterLaunch()
-    {
-        SaveManager.Instance.SetTutorialFinished();
-        Relaunch();
-    }
-
     [Fact]
     public void FirstLaunchSavesTheNameAndStartsTheTutorial()
     {
         Assert.Contains("[First] firstPanel (top)", Run("screen"));
 
-        string printed = Printed(() => Run("type nameInputField Ann", "tap playButton", "wait 1"));
+        string printed = Printed("type nameInputField Ann", "tap playButton", "wait 1");
 
         Assert.Contains("[Tutorial] tutorialPanel (top)", Run("screen"));
         Assert.Equal("Ann", PlayerPrefs.GetString("PlayerName"));
         Assert.DoesNotContain("[ads] Banner shown", printed);
-        Assert.Contains("[ads] Banner shown", Printed(() => Run("wait 8")));
+        Assert.Contains("[ads] Banner shown", Printed("wait 8"));
     }
 
     [Fact]
@@ -81,7 +56,7 @@ public class MenuTests : GameTest
     public void MainMenuShowsCoinsSkinBadgeAndAdButton()
     {
         SaveManager.Instance.AddCoinsToTotalCoins(250);
-        LaterLaunch();
+        ToMenu();
 
         string menu = Run("screen");
         Assert.Contains("coinText: 250", menu);
@@ -96,7 +71,7 @@ public class MenuTests : GameTest
     [Fact]
     public void DaysOpenedCountOncePerCalendarDay()
     {
-        LaterLaunch();
+        ToMenu();
         SaveManager.Instance.SetLastGameOpenedDate(DateTime.Today.AddDays(-1));
 
         Relaunch();
@@ -108,7 +83,7 @@ public class MenuTests : GameTest
     [Fact]
     public void RenamedPlayerKeepsTheNameInTheNextGame()
     {
-        LaterLaunch();
+        ToMenu();
         Run("type nameInputField Bob");
         Relaunch();
 
@@ -120,7 +95,7 @@ public class MenuTests : GameTest
     [Fact]
     public void EmptyNameBecomesTheDefaultNameInTheNextGame()
     {
-        LaterLaunch();
+        ToMenu();
         Run("type nameInputField", "tap playButton", "tap classicButton");
 
         Assert.NotEqual("", Game.player.nameText.text);
@@ -134,7 +109,7 @@ public class MenuTests : GameTest
         SaveManager.Instance.SetBestScore(1234);
         SaveManager.Instance.SetBestFreeModePercentage(87.25f);
         SaveManager.Instance.AddWinInClassicMode();
-        LaterLaunch();
+        ToMenu();
 
         string modes = Run("tap playButton", "screen");
         Assert.Contains("eliminationLevelText: 4", modes);
@@ -149,9 +124,9 @@ public class MenuTests : GameTest
     [Fact]
     public void StartBiggerAdWatchedStartsTheNextGameBigger()
     {
-        LaterLaunch();
+        ToMenu();
 
-        Assert.Contains("[ads] Rewarded ad open: startBigger", Printed(() => Run("tap startBiggerButton", "ad watch", "wait 0.5")));
+        Assert.Contains("[ads] Rewarded ad open: startBigger", Printed("tap startBiggerButton", "ad watch", "wait 0.5"));
         string modes = Run("screen");
         Assert.Contains("[SelectMode] selectModePanel (top)", modes);
         Assert.Contains("Thanks! You start bigger.", modes);
@@ -163,7 +138,7 @@ public class MenuTests : GameTest
     [Fact]
     public void StartBiggerAdClosedEarlyShowsNotCompleteAndGrantsNothing()
     {
-        LaterLaunch();
+        ToMenu();
 
         string menu = Run("tap startBiggerButton", "ad close", "wait 0.6", "screen");
         Assert.Contains("[Main] mainPanel (top)", menu);
@@ -175,8 +150,8 @@ public class MenuTests : GameTest
     [Fact]
     public void SettingsSaveVibrationOffAndOpenTheLeaderboards()
     {
-        LaterLaunch();
-        string printed = Printed(() => Run("tap settingsButton", "tap vibrationToggle", "tap leaderboardButton", "tap settingsPopupExitButton"));
+        ToMenu();
+        string printed = Printed("tap settingsButton", "tap vibrationToggle", "tap leaderboardButton", "tap settingsPopupExitButton");
 
         Assert.Contains("[social] ShowLeaderboards", printed);
         Relaunch();
@@ -187,8 +162,8 @@ public class MenuTests : GameTest
     [Fact]
     public void NoAdsAndRestoreSendTheirEvents()
     {
-        LaterLaunch();
-        string printed = Printed(() => Run("tap noadsButton", "tap settingsButton", "tap restoreIAPButton"));
+        ToMenu();
+        string printed = Printed("tap noadsButton", "tap settingsButton", "tap restoreIAPButton");
 
         Assert.Contains("SendEvent UI_Button_MainMenu_NoAds", printed);
         Assert.Contains("SendEvent UI_Button_Settings_RestoreIAP", printed);
@@ -206,7 +181,7 @@ public class MenuTests : GameTest
     public void NotificationPermissionIsAskedOnceAfterTwoPlays()
     {
         const string asked = "[notifications] InitializeNotificationManager";
-        LaterLaunch();
+        ToMenu();
 
         Assert.DoesNotContain(asked, Printed(() => PlayClassicRound()));
         Assert.Contains(asked, Printed(() => PlayClassicRound()));
@@ -217,10 +192,10 @@ public class MenuTests : GameTest
     [Fact]
     public void BackKeyShowsAToastAndASecondPressWithinTheCooldownQuits()
     {
-        LaterLaunch();
+        ToMenu();
 
-        Assert.Contains("AndroidJavaObject(android.widget.Toast).Call(show)", Printed(() => Run("back")));
-        Assert.Contains("Call(show)", Printed(() => Run("wait 2.5", "back")));
+        Assert.Contains("AndroidJavaObject(android.widget.Toast).Call(show)", Printed("back"));
+        Assert.Contains("Call(show)", Printed("wait 2.5", "back"));
         Assert.False(EngineLoop.QuitRequested);
         Run("wait 1", "back");
         Assert.True(EngineLoop.QuitRequested);
@@ -229,7 +204,7 @@ public class MenuTests : GameTest
     [Fact]
     public void WebPageStartsModesByNameOnTheDesktopLayout()
     {
-        LaterLaunch();
+        ToMenu();
         Run("tap startBiggerButton", "ad watch");
         Game.StartGame("Elimination");
         Assert.Equal(GameManager.GameType.CLASSIC, Game.gameType);
@@ -263,7 +238,7 @@ public class MenuRemoteTests : GameTest
         SaveManager.Instance.SetTutorialFinished();
         Relaunch();
 
-        Assert.Contains("[rating] Rate (native popup: False)", MenuTests.Printed(() => Run("wait 0.1", "tap rateButton")));
+        Assert.Contains("[rating] Rate (native popup: False)", Printed("wait 0.1", "tap rateButton"));
         Assert.Equal(1, PlayerPrefs.GetInt("GameRated"));
     }
 

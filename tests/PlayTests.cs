@@ -1,7 +1,6 @@
 // Playing rounds: steering, loops, growth, camera, AI, and what follows a round (revive, extra time, badges,
 // records, ads). Each round is driven by a player's touches; the paths below are timed to the scene's maps.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,29 +18,6 @@ public class PlayTests : GameTest
 
     private static RemoteConfigManager.GameSettings Remote { get { return GameManager.remoteConfigManager.gameConfigData; } }
 
-    // A later launch with the tutorial done: the main menu.
-    private void AtMainMenu()
-    {
-        SaveManager.Instance.SetTutorialFinished();
-        Relaunch();
-    }
-
-    // Runs the commands and returns what they and the game print.
-    private string Printed(params string[] commands)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try
-        {
-            return Run(commands) + printed;
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-    }
-
     // The snake moves, and looks, that way.
     private static void AssertHeading(Vector3 expected)
     {
@@ -52,7 +28,7 @@ public class PlayTests : GameTest
     [Fact]
     public void DragSteersAndReleaseKeepsTheHeading()
     {
-        AtMainMenu();
+        ToMenu();
         Run("tap playButton", "tap soloRunButton", "wait 3.2");
         AssertHeading(Vector3.right);
 
@@ -71,7 +47,7 @@ public class PlayTests : GameTest
     [Fact]
     public void LoopSwallowsTheTargetsInsideOnlyAndTheRunReportsItsBest()
     {
-        AtMainMenu();
+        ToMenu();
         Remote.freeModeRoundTime = 6f;
         Run("tap playButton", "tap soloRunButton");
 
@@ -90,7 +66,7 @@ public class PlayTests : GameTest
     [Fact]
     public void SwallowingGrowsSpeedsUpScoresAndZoomsOut()
     {
-        AtMainMenu();
+        ToMenu();
         Run("tap playButton", "tap classicButton", "wait 3", Centre, "wait 1");
         Transform camera = Game.gameCamera.transform;
         Vector3 offset = camera.position - Game.player.transform.position;
@@ -114,7 +90,7 @@ public class PlayTests : GameTest
     [Fact]
     public void TargetBetweenCameraAndPlayerIsSeenThrough()
     {
-        AtMainMenu();
+        ToMenu();
         Run("tap playButton", "tap soloRunButton", "wait 3", Centre, Up, "wait 0.3", Right, "wait 0.9");
         Material rock = Map.targetArray.Single(t => t.name == "Target2").meshRenderer.material;
         Assert.Equal(0.3f, rock.color.a);
@@ -128,7 +104,7 @@ public class PlayTests : GameTest
     [Fact]
     public void AiSnakesHuntTargetsAndBounceOffTheEdges()
     {
-        AtMainMenu();
+        ToMenu();
         Run("tap playButton", "tap classicButton", "wait 3");
         Vector3 middle = Map.levelParent.transform.position;
         Snake[] rivals = Game.snakeList.Where(s => s != Game.player).ToArray();
@@ -165,7 +141,7 @@ public class PlayTests : GameTest
     [Fact]
     public void WatchingTheReviveAdContinuesAtTheNextLevel()
     {
-        AtMainMenu();
+        ToMenu();
         string printed = FailFirstEliminationLevel();
         Assert.Contains("[social] ReportScore 0 leaderboard_score", printed);
         Assert.Contains("[social] ReportScore 1 leaderboard_max_level", printed);
@@ -185,7 +161,7 @@ public class PlayTests : GameTest
     [Fact]
     public void ReviveLetExpireOrAdClosedLeadsToTheResults()
     {
-        AtMainMenu();
+        ToMenu();
         FailFirstEliminationLevel();
         Run("wait 8");
         string screen = Run("screen");
@@ -206,7 +182,7 @@ public class PlayTests : GameTest
     [Fact]
     public void SoloRunGetsExtraTimeOnceAndKeepsItsBest()
     {
-        AtMainMenu();
+        ToMenu();
         SaveManager.Instance.SetBestFreeModePercentage(50f);
         Remote.freeModeRoundTime = 4f;
         Remote.freeModeExtraTime = 5f;
@@ -241,7 +217,7 @@ public class PlayTests : GameTest
     [Fact]
     public void WinnerClaimsABadgeByAdAndSeesItOnceThenBesideTheName()
     {
-        AtMainMenu();
+        ToMenu();
         Assert.Contains("[social] ReportScore 1 leaderboard_classic_wins", WinRound("classicButton"));
         Assert.Equal(1, Save.totalWinsInClassicMode);
         Assert.Contains("badgeNameText: Hatchling Badge", Run("wait 3", "screen"));
@@ -267,7 +243,7 @@ public class PlayTests : GameTest
     [Fact]
     public void PassingUpTheLastChanceSkipsTheBadge()
     {
-        AtMainMenu();
+        ToMenu();
         // The badge was offered after an earlier round and passed up: this offer is the last.
         Game.canShowClaimReward = true;
         WinRound("eliminationButton");
@@ -282,7 +258,7 @@ public class PlayTests : GameTest
     [Fact]
     public void MenuShowsTheBannerAfterEightSeconds()
     {
-        AtMainMenu();
+        ToMenu();
         Assert.DoesNotContain("[ads] Banner shown", Printed("wait 7.5"));
         Assert.Contains("[ads] Banner shown: banner-unit", Printed("wait 1"));
     }

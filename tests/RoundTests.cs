@@ -1,6 +1,5 @@
 // The modes' rounds, from Select Mode to the results and on: Elimination and its duels, Solo Run, Classic.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -31,17 +30,6 @@ public class RoundTests : GameTest
     private void Tap(string button)
     {
         Assert.DoesNotContain("no button", Run("tap " + button));
-    }
-
-    // The command's output with what the stand-ins print meanwhile.
-    private string Printed(string command)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        printed.Write(Run(command));
-        Console.SetOut(console);
-        return printed.ToString();
     }
 
     private string Wait(float time)

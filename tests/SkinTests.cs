@@ -1,18 +1,10 @@
 // Skins (jobs 32-42): the special offer, quest unlocks, the rate pop-up, and the skins panel's routes.
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 public class SkinTests : GameTest
 {
-    // A later launch past the tutorial: the main menu.
-    private void ToMenu()
-    {
-        SaveManager.Instance.SetTutorialFinished();
-        Relaunch();
-    }
-
     private string OpenSkinPage(int page)
     {
         return Run("tap changeSkinButton", "wait 0.5", "swipe " + page, "screen");
@@ -28,22 +20,6 @@ public class SkinTests : GameTest
     private static bool IsLocked(string uuid)
     {
         return Save.skinStatusList.Find(s => s.UUID == uuid).isLocked;
-    }
-
-    private string Printed(params string[] commands)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try
-        {
-            Run(commands);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return printed.ToString();
     }
 
     [Fact]

@@ -6,12 +6,6 @@ using Xunit;
 
 public class ToolTests : GameTest
 {
-    private void ToMenu()
-    {
-        SaveManager.Instance.SetTutorialFinished();
-        Relaunch();
-    }
-
     // The Solo Run quest on the Select Mode panel shows gameConfig.freeModeRoundTime.
     private string SoloQuest()
     {
