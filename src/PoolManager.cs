@@ -31,7 +31,8 @@ public class PoolManager : MonoBehaviour
 
         public GameObject CreateObject()
         {
-            // Made active, as SkinPoolManager does, so each copy runs Awake once before it waits.
+            // Copied as the prefab is saved, then deactivated, as SkinPoolManager does: a copy of an
+            // active prefab runs Awake here, once, before it waits.
             var obj = Instantiate(prefab);
             obj.SetActive(false);
             obj.transform.SetParent(holder, false);

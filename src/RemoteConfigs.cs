@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// One remote settings entry: the key it is read under and the default used while the key is
-/// missing or empty. Both strings are plain JSON; the defaults ship in Resources.
+/// missing or empty. The value and the default are plain JSON; the defaults ship in Resources.
 /// </summary>
 public class RemoteConfig : MonoBehaviour
 {

@@ -125,30 +125,29 @@ public class TutorialLines : MonoBehaviour
         {
             ghostSnake.ResetTargetForGhost();
 
-            Vector3 start = ghostPath.GetChild(0).position;
-            ghostHead.position = new Vector3(start.x, ghostHead.position.y, start.z);
-            ghostSnake.headParent.LookAt(new Vector3(ghostPath.GetChild(1).position.x, ghostHead.position.y, ghostPath.GetChild(1).position.z));
+            // Facing the first leg, so the body is laid out behind it.
+            ghostHead.position = GhostPathPoint(0);
+            ghostSnake.headParent.LookAt(GhostPathPoint(1));
             ghostSnake.GhostReset();
             ghostSnake.SetGhostScale();
 
-            for (int i = 1; i < ghostPath.childCount && isStarted; i++)
+            for (int i = 1; i < ghostPath.childCount; i++)
             {
-                Vector3 point = ghostPath.GetChild(i).position;
-                point.y = ghostHead.position.y;
+                Vector3 point = GhostPathPoint(i);
                 ghostSnake.headParent.LookAt(point);
 
-                while (isStarted && ghostHead.position != point)
+                while (ghostHead.position != point)
                 {
                     Vector3 toPoint = point - ghostHead.position;
                     float step = ghostSnake.movementSpeed * Time.deltaTime;
                     ghostHead.position = toPoint.magnitude <= step ? point : ghostHead.position + toPoint.normalized * step;
                     yield return null;
-                }
-            }
 
-            if (!isStarted)
-            {
-                yield break;
+                    if (!isStarted)
+                    {
+                        yield break;
+                    }
+                }
             }
 
             ghostSnake.EatTargetWithGhost();
@@ -161,6 +160,14 @@ public class TutorialLines : MonoBehaviour
 
             yield return new WaitForSeconds(ghostWaitTime);
         }
+    }
+
+    // The path's point at that index, at the height of the ghost's head.
+    private Vector3 GhostPathPoint(int index)
+    {
+        Vector3 point = ghostPath.GetChild(index).position;
+        point.y = ghostSnake.thisTransform.position.y;
+        return point;
     }
 
     private IEnumerator Complete()

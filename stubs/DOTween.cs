@@ -53,7 +53,7 @@ namespace DG.Tweening
         // Kills every tween without callbacks.
         public static void Clear()
         {
-            foreach (Tween tween in tweens.ToArray())
+            foreach (Tween tween in tweens)
             {
                 tween.Deactivate();
             }

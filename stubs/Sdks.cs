@@ -146,28 +146,18 @@ public class UnityMainThreadDispatcher : MonoBehaviour
         return instance;
     }
 
+    // Every caller here is on the main loop already, so the queue needs no lock.
     public void Enqueue(Action action)
     {
-        lock (actions)
-        {
-            actions.Enqueue(action);
-        }
+        actions.Enqueue(action);
     }
 
+    // Actions queued by an action run in the same Update.
     private void Update()
     {
-        while (true)
+        while (actions.Count > 0)
         {
-            Action action;
-            lock (actions)
-            {
-                if (actions.Count == 0)
-                {
-                    return;
-                }
-                action = actions.Dequeue();
-            }
-            action();
+            actions.Dequeue()();
         }
     }
 }

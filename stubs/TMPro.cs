@@ -21,7 +21,7 @@ namespace TMPro
         {
         }
 
-        // No font: each character is taken as half the font size wide, in units of fontSize / 10.
+        // No font: each character is half the font size wide and the line the font size tall, at ten points to a unit.
         public Bounds textBounds
         {
             get

@@ -70,36 +70,15 @@ namespace UnityEngine
             return (T)(object)Cloner.Clone(original as GameObject, parent);
         }
 
-        /// <summary>Only objects active in the hierarchy.</summary>
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (Object o in EngineLoop.AllOfType(typeof(T)))
-            {
-                if (EngineLoop.IsFindable(o))
-                {
-                    return (T)o;
-                }
-            }
-            return null;
-        }
+        public static T FindObjectOfType<T>() where T : Object { return Findable<T>().FirstOrDefault(); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return Findable<T>().ToArray(); }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> found = new List<T>();
-            foreach (Object o in EngineLoop.AllOfType(typeof(T)))
-            {
-                if (EngineLoop.IsFindable(o))
-                {
-                    found.Add((T)o);
-                }
-            }
-            return found.ToArray();
-        }
+        // Only objects active in the hierarchy.
+        static IEnumerable<T> Findable<T>() where T : Object { return EngineLoop.AllOfType(typeof(T)).Where(EngineLoop.IsFindable).Cast<T>(); }
     }
 
     public enum SendMessageOptions
     {
-        RequireReceiver,
         DontRequireReceiver
     }
 
@@ -112,9 +91,8 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transformComponent = (Transform)CreateComponent(typeof(Transform));
             EngineLoop.objects.Add(this);
-            EngineLoop.typeCache.Clear();
+            transformComponent = (Transform)CreateComponent(typeof(Transform));
             foreach (Type type in components)
             {
                 AddComponent(type);
@@ -237,7 +215,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
 
         /// <summary>This object first (always searched), then depth-first pre-order; inactive children skipped unless asked.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -269,20 +247,13 @@ namespace UnityEngine
         /// <summary>Calls the named method (with the argument when it takes one) on every MonoBehaviour of this object.</summary>
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = false;
             foreach (Component c in componentList.ToArray())
             {
-                int parameters = 0;
-                MethodInfo method = c is MonoBehaviour ? EngineLoop.FindMethod(c.GetType(), methodName, out parameters) : null;
+                MethodInfo method = EngineLoop.FindMethod(c, methodName, out int parameters);
                 if (method != null && !c.destroyed)
                 {
-                    received = true;
                     EngineLoop.Call(c, method, parameters == 0 ? null : new object[] { value });
                 }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
         }
     }
@@ -297,7 +268,7 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return owner.tag == tag; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
+        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
     }
@@ -630,10 +601,11 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys everything at once (OnDisable and OnDestroy run) and clears scenes, tweens, time, input and quit.</summary>
+        /// <summary>Destroys everything at once (OnDisable and OnDestroy run) and clears scenes, tweens, time, input and quit;
+        /// PlayerPrefs and RemoteSettings are reread on next use.</summary>
         public static void Reset()
         {
-            DestroyAll(true);
+            DestroyAll();
             scenes.Clear();
             pendingScene = -1;
             fixedAccumulator = 0;
@@ -686,19 +658,13 @@ namespace UnityEngine
             if (!QuitRequested)
             {
                 QuitRequested = true;
-                foreach (MonoBehaviour b in behaviours.ToArray())
-                {
-                    if (!b.destroyed && b.owner.activeInHierarchy)
-                    {
-                        Send(b, "OnApplicationQuit");
-                    }
-                }
+                ForLive(behaviours.ToArray(), b => Send(b, "OnApplicationQuit"));
             }
         }
 
         static void LoadScene(int buildIndex)
         {
-            DestroyAll(true);
+            DestroyAll();
             TweenRunner.Clear();
             if (scenes.TryGetValue(buildIndex, out Action build))
             {
@@ -780,21 +746,25 @@ namespace UnityEngine
             }
         }
 
-        // Messages go to MonoBehaviours only.
         static void Send(Behaviour b, string message)
         {
-            int parameters = 0;
-            MethodInfo method = b is MonoBehaviour ? FindMethod(b.GetType(), message, out parameters) : null;
+            MethodInfo method = FindMethod(b, message, out int parameters);
             if (method != null && parameters == 0)
             {
                 Call(b, method, null);
             }
         }
 
-        // The method of that name on the class or its nearest base declaring it, private or public; one without
-        // parameters is preferred to one with a single parameter.
-        internal static MethodInfo FindMethod(Type type, string name, out int parameters)
+        // The method of that name on the component's class or its nearest base declaring it, private or public; one
+        // without parameters is preferred to one with a single parameter. Messages go to MonoBehaviours only.
+        internal static MethodInfo FindMethod(Component c, string name, out int parameters)
         {
+            parameters = 0;
+            if (!(c is MonoBehaviour))
+            {
+                return null;
+            }
+            Type type = c.GetType();
             Dictionary<string, (MethodInfo, int)> byName;
             if (!methodCache.TryGetValue(type, out byName))
             {
@@ -940,13 +910,13 @@ namespace UnityEngine
                 {
                     parent.children.Remove(go.transform);
                 }
-                DestroyTree(go, true);
+                DestroyTree(go);
             }
             else if (o is Component c)
             {
                 if (!(c is Transform))
                 {
-                    DestroyComponent(c, true);
+                    DestroyComponent(c);
                     c.owner.componentList.Remove(c);
                     typeCache.Clear();
                 }
@@ -957,21 +927,21 @@ namespace UnityEngine
             }
         }
 
-        static void DestroyTree(GameObject go, bool messages)
+        static void DestroyTree(GameObject go)
         {
             foreach (Component c in go.componentList.ToArray())
             {
-                DestroyComponent(c, messages);
+                DestroyComponent(c);
             }
             foreach (Transform child in go.transform.children.ToArray())
             {
-                DestroyTree(child.gameObject, messages);
+                DestroyTree(child.gameObject);
             }
             go.destroyed = true;
             purgeNeeded = true;
         }
 
-        static void DestroyComponent(Component c, bool messages)
+        static void DestroyComponent(Component c)
         {
             if (c is MonoBehaviour b)
             {
@@ -979,12 +949,9 @@ namespace UnityEngine
                 if (b.onEnableCalled)
                 {
                     b.onEnableCalled = false;
-                    if (messages)
-                    {
-                        Send(b, "OnDisable");
-                    }
+                    Send(b, "OnDisable");
                 }
-                if (b.awoken && messages)
+                if (b.awoken)
                 {
                     Send(b, "OnDestroy");
                 }
@@ -993,13 +960,14 @@ namespace UnityEngine
             purgeNeeded = true;
         }
 
-        static void DestroyAll(bool messages)
+        // OnDisable and OnDestroy run.
+        static void DestroyAll()
         {
             foreach (GameObject go in objects.ToArray())
             {
                 if (!go.destroyed && go.transform.parent == null)
                 {
-                    DestroyTree(go, messages);
+                    DestroyTree(go);
                 }
             }
             destroyQueue.Clear();
@@ -1133,7 +1101,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (!Serializer.IsSerializableClass(type) || type.Assembly == typeof(Object).Assembly || depth > 10)
+            if (!Serializer.IsSerializableClass(type) || type.Assembly == typeof(Object).Assembly || depth > Serializer.MaxDepth)
             {
                 return value;
             }

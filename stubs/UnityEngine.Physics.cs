@@ -147,7 +147,7 @@ namespace UnityEngine
             foreach (Object o in all)
             {
                 Collider collider = (Collider)o;
-                if (collider.enabled && ((1 << collider.gameObject.layer) & layerMask) != 0 && EngineLoop.IsFindable(collider))
+                if (IsLive(collider) && ((1 << collider.gameObject.layer) & layerMask) != 0)
                 {
                     live.Add(collider);
                 }
@@ -155,9 +155,10 @@ namespace UnityEngine
             return live;
         }
 
+        // Enabled, on an active object that is not destroyed.
         private static bool IsLive(Collider collider)
         {
-            return collider != null && collider.enabled && collider.gameObject.activeInHierarchy;
+            return collider.enabled && EngineLoop.IsFindable(collider);
         }
 
         private static (int, int) Key(Collider a, Collider b)
@@ -495,20 +496,15 @@ namespace UnityEngine
             return box;
         }
 
-        // World AABB of this local box's eight corners under the matrix.
+        // World AABB of this local box's eight corners under the matrix, as Around(corners) would give
+        // without the array; corner 0 is min.
         internal Bounds Transformed(Matrix4x4 matrix)
         {
-            // As Around(corners) would, without the array.
-            Bounds box = new Bounds();
-            for (int i = 0; i < 8; i++)
+            Bounds box = new Bounds(matrix.MultiplyPoint3x4(min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z);
-                Vector3 point = matrix.MultiplyPoint3x4(middle + corner);
-                if (i == 0)
-                {
-                    box = new Bounds(point, Vector3.zero);
-                }
-                box.Encapsulate(point);
+                box.Encapsulate(matrix.MultiplyPoint3x4(middle + corner));
             }
             return box;
         }
