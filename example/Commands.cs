@@ -15,7 +15,7 @@ using UnityEngine.UI.Extensions;
 public static class Commands
 {
     public const string Usage = "commands: tap NAME | type NAME [TEXT] | touch X Y | release | swipe PAGE | ad watch | ad close"
-        + " | pick PATH | cancel | back | wait SECONDS | screen | quit";
+        + " | pick PATH | cancel | back | send OBJECT METHOD [TEXT] | wait SECONDS | screen | quit";
 
     // Runs one command line and returns what it prints (empty when nothing).
     public static string Run(string line)
@@ -64,6 +64,9 @@ public static class Commands
                     break;
                 case "wait/1":
                     frames = (int)Math.Round(Number(words[1]) * 60f);
+                    break;
+                case "send/2":
+                    output = Send(words[1], words[2]);
                     break;
                 case "screen/0":
                     output = Screen();
@@ -160,6 +163,19 @@ public static class Commands
     }
 
     // The game's exceptions are logged and play goes on, as in the engine.
+    // What a web page hosting the game does: a message to an active object by its name, with an optional text.
+    private static string Send(string objectName, string call)
+    {
+        string[] parts = call.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+        Transform target = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == objectName);
+        if (target == null)
+        {
+            return "no object named " + objectName;
+        }
+        Guard(() => target.gameObject.SendMessage(parts[0], parts.Length > 1 ? parts[1] : null, SendMessageOptions.DontRequireReceiver));
+        return "";
+    }
+
     private static void Guard(Action action)
     {
         try

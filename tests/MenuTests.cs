@@ -205,18 +205,17 @@ public class MenuTests : GameTest
     public void WebPageStartsModesByNameOnTheDesktopLayout()
     {
         ToMenu();
-        Run("tap startBiggerButton", "ad watch");
-        Game.StartGame("Elimination");
+        Run("tap startBiggerButton", "ad watch", "send GameManager StartGame Elimination");
         Assert.Equal(GameManager.GameType.CLASSIC, Game.gameType);
         Assert.Equal(Game.gameConfig.levels[0].startLevel + 7, Game.player.currentLevel);
 
         Relaunch();
-        UIManager.Instance.mainPanel.SetForNonMobile();
+        Run("send mainPanel SetForNonMobile");
         Assert.Contains("buttons: playButton, changeSkinButton", Run("screen"));
-        Game.StartGame("SoloRun");
+        Run("send GameManager StartGame SoloRun");
         Assert.Equal(GameManager.GameType.FREE_MODE, Game.gameType);
         Relaunch();
-        Game.StartGame("Classic");
+        Run("send GameManager StartGame Classic");
         Assert.Equal(GameManager.GameType.ONE_LEVEL_MODE, Game.gameType);
         Assert.Contains("[Game] gamePanel (top)", Run("wait 1", "screen"));
     }
