@@ -244,10 +244,15 @@ public static class Commands
             {
                 return false;
             }
-            if (t is RectTransform r && (Math.Abs(r.anchoredPosition.x) - r.sizeDelta.x / 2f >= UnityEngine.Screen.width / 2f
-                || Math.Abs(r.anchoredPosition.y) - r.sizeDelta.y / 2f >= UnityEngine.Screen.height / 2f))
+            // The offset from the screen's centre counts the anchors (a top-anchored banner above the top is hidden).
+            if (t is RectTransform r)
             {
-                return false;
+                Vector2 anchor = (r.anchorMin + r.anchorMax) / 2f - new Vector2(0.5f, 0.5f);
+                if (Math.Abs(r.anchoredPosition.x + anchor.x * UnityEngine.Screen.width) - r.sizeDelta.x / 2f >= UnityEngine.Screen.width / 2f
+                    || Math.Abs(r.anchoredPosition.y + anchor.y * UnityEngine.Screen.height) - r.sizeDelta.y / 2f >= UnityEngine.Screen.height / 2f)
+                {
+                    return false;
+                }
             }
         }
         return true;

@@ -99,6 +99,7 @@ public static class GameUi
         Group(timeOut, "claimBadgeRectTransform", "claimBadgeButton", "badgeImage", "badgeNameText");
         Group(timeOut, "versusObjects", "versusSnakeImage", "versusSnakeCrownRectTranform", "versusWinsText", "versusWinsCup");
         Group(timeOut, "tipBannerRectTransform", "tipText");
+        timeOut.tipBannerRectTransform.anchorMin = timeOut.tipBannerRectTransform.anchorMax = new Vector2(0.5f, 1f);
         Group(timeOut, "coinSlotRectTransform", "coinText", "gainedCoinText");
         timeOut.gainedCoinText.text = "+0\nCOINS";
         Group(timeOut, "leaderboard", "leaderboardParentRectTransform", "eliminatedText", "eliminatedIconImage");
