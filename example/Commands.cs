@@ -192,7 +192,10 @@ public static class Commands
     private static T Topmost<T>(IEnumerable<T> controls) where T : Component
     {
         Panel.Type top = UIManager.Instance ? UIManager.Instance.GetTopPanelOrPopupType() : Panel.Type.None;
-        return controls.OrderBy(c => Rank(c.GetComponentInParent<Panel>(), top)).LastOrDefault();
+        // A popup's filter covers the panels beneath it: then only the popup and the tools can be reached.
+        bool popupOnTop = UIManager.Instance && top != UIManager.Instance.GetCurrentPanelType();
+        return controls.Where(c => !popupOnTop || Rank(c.GetComponentInParent<Panel>(), top) >= 2)
+            .OrderBy(c => Rank(c.GetComponentInParent<Panel>(), top)).LastOrDefault();
     }
 
     private static int Rank(Panel panel, Panel.Type top)

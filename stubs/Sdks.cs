@@ -120,8 +120,13 @@ namespace UnityEngine.UI.Extensions
         // Hook for the start: the page shown, so a swipe can go to the next or previous one.
         public int CurrentPage { get; private set; }
 
+        // The pages are the children of its content, its first child; a page outside them is not gone to.
         public void GoToScreen(int page)
         {
+            if (page < 0 || page >= transform.GetChild(0).childCount)
+            {
+                return;
+            }
             CurrentPage = page;
             OnSelectionPageChangedEvent.Invoke(page);
         }

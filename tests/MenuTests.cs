@@ -110,6 +110,11 @@ public class MenuTests : GameTest
         SaveManager.Instance.SetBestFreeModePercentage(87.25f);
         SaveManager.Instance.AddWinInClassicMode();
         ToMenu();
+        // The records unlock quest skins: their pop-ups cover the menu until closed.
+        while (UIManager.Instance.GetTopPanelOrPopupType() == Panel.Type.SkinUnlock)
+        {
+            Run("wait 1", "tap okButton");
+        }
 
         string modes = Run("tap playButton", "screen");
         Assert.Contains("eliminationLevelText: 4", modes);

@@ -23,6 +23,9 @@ public class RoundTests : GameTest
         remote.levelConfigData.levelConfigList.ForEach(level => level.roundTime = seconds);
         remote.gameConfigData.oneLevelModeRoundTime = remote.gameConfigData.freeModeRoundTime = remote.gameConfigData.versusModeRoundTime = seconds;
         remote.gameConfigData.isVersusModeEnabled = versus;
+        // No skin offer pops up over the results (the skin tests play those).
+        remote.gameConfigData.specialOfferLevelIdList.Clear();
+        remote.gameConfigData.soloAndClassicModeSpecialOfferGap = 1000;
         Tap("playButton");
         Tap(mode + "Button");
     }
