@@ -4,8 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using DalraVo.TransportLayer;
+using RuntimeInspectorNamespace;
 using SimpleFileBrowser;
 using TMPro;
 using UnityEngine;
@@ -15,7 +17,7 @@ using UnityEngine.UI.Extensions;
 public static class Commands
 {
     public const string Usage = "commands: tap NAME | type NAME [TEXT] | touch X Y | release | swipe PAGE | ad watch | ad close"
-        + " | pick PATH | cancel | back | send OBJECT METHOD [TEXT] | wait SECONDS | screen | quit";
+        + " | pick PATH | cancel | back | send OBJECT METHOD [TEXT] | edit FIELD VALUE | wait SECONDS | screen | quit";
 
     // Runs one command line and returns what it prints (empty when nothing).
     public static string Run(string line)
@@ -67,6 +69,9 @@ public static class Commands
                     break;
                 case "send/2":
                     output = Send(words[1], words[2]);
+                    break;
+                case "edit/2":
+                    output = Edit(words[1], words[2]);
                     break;
                 case "screen/0":
                     output = Screen();
@@ -173,6 +178,20 @@ public static class Commands
             return "no object named " + objectName;
         }
         Guard(() => target.gameObject.SendMessage(parts[0], parts.Length > 1 ? parts[1] : null, SendMessageOptions.DontRequireReceiver));
+        return "";
+    }
+
+    // The open inspector's field editor: sets a field of the object it shows.
+    private static string Edit(string field, string value)
+    {
+        RuntimeInspector inspector = UnityEngine.Object.FindObjectOfType<RuntimeInspector>();
+        object inspected = inspector != null ? inspector.InspectedObject : null;
+        FieldInfo info = inspected != null ? inspected.GetType().GetField(field) : null;
+        if (info == null)
+        {
+            return "no inspected field named " + field;
+        }
+        Guard(() => info.SetValue(inspected, Convert.ChangeType(value, info.FieldType, CultureInfo.InvariantCulture)));
         return "";
     }
 

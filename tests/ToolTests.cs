@@ -32,7 +32,7 @@ public class ToolTests : GameTest
         Run("tap inspectorButton");
         Assert.True(IsLast(tools.runtimeInspector));
 
-        ((GameManager.GameConfigs)tools.runtimeInspector.InspectedObject).freeModeRoundTime = 45f;
+        Run("edit freeModeRoundTime 45");
         Assert.Contains("Destroy %100 of the map in 45 secs!", SoloQuest());
 
         string hidden = Run("tap hideConfigButton", "screen");
@@ -45,8 +45,7 @@ public class ToolTests : GameTest
     {
         ToMenu();
         string file = Path.Combine(DataDir, "tuned");
-        Run("tap showConfigButton");
-        Game.gameConfig.freeModeRoundTime = 45f;
+        Run("tap showConfigButton", "edit freeModeRoundTime 45");
 
         Run("tap SaveConfigs", "pick " + file, "wait 0.5");
         Assert.True(File.Exists(file + ".txt"));
