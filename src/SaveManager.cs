@@ -208,7 +208,7 @@ public class SaveManager : MonoBehaviour
     /// </summary>
     public void IncreaseGameOpenedDaysCount()
     {
-        state.gameOpenedDaysCount = Math.Max(state.gameOpenedDaysCount, 0) + 1;
+        state.gameOpenedDaysCount = Mathf.Max(state.gameOpenedDaysCount, 0) + 1;
         Save();
     }
 
@@ -229,7 +229,7 @@ public class SaveManager : MonoBehaviour
 
     public void SetBestLevel(int level)
     {
-        state.bestLevel = Math.Max(state.bestLevel, level);
+        state.bestLevel = Mathf.Max(state.bestLevel, level);
         Save();
     }
 
@@ -241,7 +241,7 @@ public class SaveManager : MonoBehaviour
 
     public void SetBestScore(int score)
     {
-        state.bestScore = Math.Max(state.bestScore, score);
+        state.bestScore = Mathf.Max(state.bestScore, score);
         Save();
     }
 
@@ -252,13 +252,13 @@ public class SaveManager : MonoBehaviour
             state.bestEatenObjectCountInLevel.Add(0);
         }
 
-        state.bestEatenObjectCountInLevel[levelIndex] = Math.Max(state.bestEatenObjectCountInLevel[levelIndex], count);
+        state.bestEatenObjectCountInLevel[levelIndex] = Mathf.Max(state.bestEatenObjectCountInLevel[levelIndex], count);
         Save();
     }
 
     public void SetBestFreeModePercentage(float percentage)
     {
-        state.bestFreeModePercentage = Math.Max(state.bestFreeModePercentage, percentage);
+        state.bestFreeModePercentage = Mathf.Max(state.bestFreeModePercentage, percentage);
         Save();
     }
 
@@ -270,7 +270,7 @@ public class SaveManager : MonoBehaviour
 
     public void SetBestWinStreak(int winStreak)
     {
-        state.bestWinStreak = Math.Max(state.bestWinStreak, winStreak);
+        state.bestWinStreak = Mathf.Max(state.bestWinStreak, winStreak);
         Save();
     }
 

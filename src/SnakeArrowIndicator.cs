@@ -10,7 +10,7 @@ public class SnakeArrowIndicator : MonoBehaviour
 {
     public GameObject arrow;
 
-    [System.NonSerialized]
+    [HideInInspector]
     public Snake mySnake;
 
     private Transform thisTransform;

@@ -11,11 +11,11 @@ using DG.Tweening;
 /// </summary>
 public class SnakeBody : MonoBehaviour
 {
-    [System.NonSerialized]
+    [HideInInspector]
     public int myOrder;
-    [System.NonSerialized]
+    [HideInInspector]
     public Snake mySnake;
-    [System.NonSerialized]
+    [HideInInspector]
     public Transform thisTransform;
 
     private MeshFilter meshFilter;

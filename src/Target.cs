@@ -12,13 +12,13 @@ public class Target : MonoBehaviour
     public float eatScore;
     public bool canTransparent;
 
-    [System.NonSerialized]
+    [HideInInspector]
     public bool isEaten;
-    [System.NonSerialized]
+    [HideInInspector]
     public Collider[] colliderArray;
-    [System.NonSerialized]
+    [HideInInspector]
     public Transform thisTransform;
-    [System.NonSerialized]
+    [HideInInspector]
     public MeshRenderer meshRenderer;
 
     private Material material;
@@ -77,9 +77,9 @@ public class Target : MonoBehaviour
     }
 
     /// <summary>
-    /// Called on each visible target that is not eaten, right after a loop's mesh is drawn. The
-    /// physics here checks every collider pair on every step, so nothing sleeps and the target needs
-    /// no waking: the loop's mesh collider finds it (MeshColliderDetector).
+    /// Hands this target the loop that a snake has just closed: called on each visible target not
+    /// yet eaten, right after the loop's mesh is drawn. The loop's mesh collider then eats it on
+    /// contact (MeshColliderDetector).
     /// </summary>
     public void OnDrawMesh()
     {
