@@ -616,6 +616,7 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Reload();
             RemoteSettings.Reset();
+            Screen.Reset();
         }
 
         internal static void RequestLoad(int buildIndex) { pendingScene = buildIndex; }

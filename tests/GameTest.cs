@@ -92,6 +92,7 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Reset();
         Environment.SetEnvironmentVariable("SNAKE_REMOTE_SETTINGS", null);
+        Environment.SetEnvironmentVariable("SNAKE_SCREEN", null);
         try
         {
             Directory.Delete(dataDir, true);

@@ -199,7 +199,9 @@ public class MenuTests : GameTest
     {
         ToMenu();
 
-        Assert.Contains("AndroidJavaObject(android.widget.Toast).Call(show)", Printed("back"));
+        string toast = Printed("back");
+        Assert.Contains("AndroidJavaObject(java.lang.String, \"Press back again to exit\")", toast);
+        Assert.Contains("AndroidJavaObject(android.widget.Toast).Call(show)", toast);
         Assert.Contains("Call(show)", Printed("wait 2.5", "back"));
         Assert.False(EngineLoop.QuitRequested);
         Run("wait 1", "back");
@@ -209,14 +211,15 @@ public class MenuTests : GameTest
     [Fact]
     public void WebPageStartsModesByNameOnTheDesktopLayout()
     {
+        Environment.SetEnvironmentVariable("SNAKE_SCREEN", "1920x1080");
         ToMenu();
+        Run("send mainPanel SetForNonMobile");
+        Assert.Contains("buttons: startBiggerButton, playButton, changeSkinButton", Run("screen"));
         Run("tap startBiggerButton", "ad watch", "send GameManager StartGame Elimination");
         Assert.Equal(GameManager.GameType.CLASSIC, Game.gameType);
         Assert.Equal(Game.gameConfig.levels[0].startLevel + 7, Game.player.currentLevel);
 
         Relaunch();
-        Run("send mainPanel SetForNonMobile");
-        Assert.Contains("buttons: playButton, changeSkinButton", Run("screen"));
         Run("send GameManager StartGame SoloRun");
         Assert.Equal(GameManager.GameType.FREE_MODE, Game.gameType);
         Relaunch();
