@@ -52,6 +52,8 @@ namespace UnityEngine
                     }
                     (int, int) key = Key(colliders[i], colliders[j]);
                     touching.Add(key);
+                    HoldOut(colliders[i], colliders[j], shapes[j]);
+                    HoldOut(colliders[j], colliders[i], shapes[i]);
                     if (!contacts.Contains(key))
                     {
                         started.Add((colliders[i], colliders[j]));
@@ -166,6 +168,34 @@ namespace UnityEngine
             int x = a.GetInstanceID();
             int y = b.GetInstanceID();
             return x < y ? (x, y) : (y, x);
+        }
+
+        // A moving body's solid sphere is held out of a solid, static box on the Default layer: it is pushed back
+        // through the box's nearest face and keeps only its velocity along that face. The contact still counts.
+        private static void HoldOut(Collider mover, Collider wall, PhysicsShape box)
+        {
+            if (!(mover is SphereCollider) || mover.isTrigger || !(wall is BoxCollider) || wall.isTrigger || wall.gameObject.layer != 0 || wall.attachedRigidbody != null || mover.attachedRigidbody == null)
+            {
+                return;
+            }
+            Rigidbody body = mover.attachedRigidbody;
+            PhysicsShape sphere = mover.GetShape();
+            Vector3 normal = Vector3.zero;
+            float depth = float.MaxValue;
+            foreach (Vector3 face in new[] { Vector3.right, -Vector3.right, Vector3.up, -Vector3.up, Vector3.forward, -Vector3.forward })
+            {
+                float push = Vector3.Dot(face, box.box.center - sphere.center) + Math.Abs(Vector3.Dot(face, box.box.extents)) + sphere.radius;
+                if (push < depth)
+                {
+                    depth = push;
+                    normal = face;
+                }
+            }
+            if (depth > 0f)
+            {
+                body.transform.position += normal * depth;
+                body.velocity -= normal * Math.Min(0f, Vector3.Dot(body.velocity, normal));
+            }
         }
 
         private static void SendEnter(Collider self, Collider other, bool trigger)

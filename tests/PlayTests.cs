@@ -42,6 +42,15 @@ public class PlayTests : GameTest
         // A drag under 15 px is no input.
         Run(Centre, "touch 550 960", "wait 0.3");
         AssertHeading(Vector3.forward);
+
+        // Up and right into the top edge: the wall holds the head inside the map and it slides along the wall.
+        Run(Centre, "touch 640 1060", "wait 5");
+        Vector3 atWall = Game.player.transform.position - Map.levelParent.transform.position;
+        Run("wait 1");
+        Vector3 slid = Game.player.transform.position - Map.levelParent.transform.position;
+        Assert.Equal(44.5f, atWall.z, 3);
+        Assert.Equal(44.5f, slid.z, 3);
+        Assert.Equal(7.07f, slid.x - atWall.x, 1);
     }
 
     [Fact]
@@ -117,7 +126,7 @@ public class PlayTests : GameTest
             {
                 Vector3 p = rival.transform.position - middle;
                 float fromEdge = 45f - Math.Max(Math.Abs(p.x), Math.Abs(p.z));
-                Assert.True(fromEdge > -1f, rival.snakeName + " left the map at " + p);
+                Assert.True(fromEdge > 0f, rival.snakeName + " left the map at " + p);
                 nearest = Math.Min(nearest, fromEdge);
             }
         }
