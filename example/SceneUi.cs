@@ -93,6 +93,7 @@ public static class GameUi
         var timeOut = NewPanel<TimeOutPanel>(c, "timeOutPanel", Panel.Type.TimeOut);
         Group(timeOut, "bannerObject", "bannerLevelText", "completedText");
         Group(timeOut, "timerObject", "timerStaticText", "timerText", "timerWarningObject");
+        Group(timeOut, "buttonsRectTransform", "nextLevelButtonsObject", "menuButtonsObject");
         Group(timeOut, "nextLevelButtonsObject", "nextLevelButtonsContainerRectTransform");
         Group(timeOut, "nextLevelButtonsContainerRectTransform", "nextLevelButton", "nextLevelText", "giveUpButton");
         Group(timeOut, "menuButtonsObject", "menuButton", "retryFreeModeButton");

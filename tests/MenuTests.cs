@@ -179,7 +179,7 @@ public class MenuTests : GameTest
     {
         Run("tap playButton", "tap classicButton");
         Game.roundTimer = 1f;
-        Run("wait 14", "tap okButton", "tap closeButton", "tap menuButton", "wait 1");
+        Run("wait 14", "tap okButton", "tap closeButton", "wait 3.5", "tap menuButton", "wait 1");
     }
 
     [Fact]

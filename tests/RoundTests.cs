@@ -62,9 +62,18 @@ public class RoundTests : GameTest
         Start("elimination");
         Play(100000);
         int bottom = Game.listedIds.Last();
+        // The results' buttons slide in only after the board and the coins, so no tap skips the elimination.
+        string opening = Run("wait 0.35", "screen");
+        Assert.Contains("[TimeOut]", opening);
+        foreach (string button in new[] { "nextLevelButton", "menuButton" })
+        {
+            Assert.DoesNotContain(button, opening);
+            Assert.Contains("no button", Run("tap " + button));
+        }
         string results = Run("wait 6", "screen");
 
         Assert.Contains("bannerLevelText: LEVEL 1", results);
+        Assert.Contains("buttons: nextLevelButton, giveUpButton", results);
         Assert.Equal(7, Game.snakeList.Count);
         Assert.DoesNotContain(Game.snakeList, s => s.id == bottom);
         Assert.Contains("Interstitial ad shown", Printed("tap nextLevelButton"));
@@ -273,11 +282,16 @@ public class RoundTests : GameTest
         Start("elimination");
         Play(0, 1000);
         Assert.Contains("[Revive]", Run("screen"));
-        string results = Run("wait 14", "screen");
+        string opening = Run("wait 7.5", "screen");
+        Assert.Contains("[TimeOut]", opening);
+        Assert.DoesNotContain("menuButton", opening);
+        string results = Run("wait 6.5", "screen");
         Assert.Contains("bannerLevelText: LEVEL 1", results);
         Assert.Contains("completedText: FAILED!", results);
         Assert.Contains("tipText: 5 Levels to Versus Mode!", results);
         Assert.Contains("buttons: menuButton\n", results);
+        Tap("menuButton");
+        Assert.Contains("[Main]", Run("wait 1.5", "screen"));
     }
 
     [Fact]
