@@ -71,7 +71,7 @@ public static class GameScene
         gm.gameConfig.tutorialLevel.startLevel = 30;
         gm.firstSpawnTransformForElimination = gm.gameConfig.levels[0].spawnPointParent.GetChild(0);
         gm.firstSpawnTransformForClassic = gm.gameConfig.levels[4].spawnPointParent.GetChild(0);
-        gm.firstSpawnTransformForSoloRun = gm.gameConfig.freeModeLevels[0].spawnPointParent.GetChild(0);
+        gm.firstSpawnTransformForSoloRun = gm.gameConfig.freeModeLevels[0].spawnPointParent.GetChild(6);
 
         gm.player = SnakeObject(player.transform, false);
         gm.player.gameObject.AddComponent<PlayerController>().playerSnake = gm.player;

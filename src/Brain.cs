@@ -298,9 +298,9 @@ public class Brain : MonoBehaviour
             {
                 if (!currentTarget.isEaten && !IsTargetOrSnakeVisible(currentTarget))
                 {
-                    MultipleTargeting();
                     ownerSnake.AddEatScore(currentTarget.eatScore, false, true);
                     currentTarget.Despawn(ownerSnake.equippedSkin.properties, showExtraScoringOnScene);
+                    MultipleTargeting();
                 }
             }
         }
@@ -575,7 +575,7 @@ public class Brain : MonoBehaviour
                     point.position = bounds.center + new Vector3(bounds.extents.x + (ownerSnake.thisTransform.localScale.x / 2f) + currentMargin, 0f, bounds.extents.z + (ownerSnake.thisTransform.localScale.z / 2f) + currentMargin);
                     break;
                 case PointType.TopLeft:
-                    point.position = bounds.center + new Vector3(-bounds.extents.x - (ownerSnake.thisTransform.localScale.x / 2f) + (currentMargin * 1.05f), 0f, bounds.extents.z + (ownerSnake.thisTransform.localScale.z / 2f) + (currentMargin * 1.05f));
+                    point.position = bounds.center + new Vector3(-bounds.extents.x - (ownerSnake.thisTransform.localScale.x / 2f) - (currentMargin * 1.05f), 0f, bounds.extents.z + (ownerSnake.thisTransform.localScale.z / 2f) + (currentMargin * 1.05f));
                     break;
                 case PointType.BottomRight:
                     point.position = bounds.center + new Vector3(bounds.extents.x + (ownerSnake.thisTransform.localScale.x / 2f) + (currentMargin * 1.15f), 0f, -bounds.extents.z - (ownerSnake.thisTransform.localScale.z / 2f) - (currentMargin * 1.15f));

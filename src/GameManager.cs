@@ -1266,6 +1266,8 @@ public class GameManager : MonoBehaviour
                     // The sibling index equals the spawn index because spawnPoints were filled in
                     // child order.
                     playerSpawnIndex = firstSpawnTransformForSoloRun.GetSiblingIndex();
+                    player.transform.parent.position = currentLevel.spawnPoints[playerSpawnIndex].position;
+                    player.headParent.rotation = currentLevel.spawnPoints[playerSpawnIndex].rotation;
                 }
 
                 player.transform.parent.gameObject.SetActive(true);
@@ -2266,9 +2268,9 @@ public class GameManager : MonoBehaviour
                 tempSnake = snakeList.Find(x => x.equippedSkin.UUID == skinController.UUID);
                 if (tempSnake != null)
                 {
-                    if (avaliableSkinList[0].isDefaultSkin)
+                    if (avaliableSkinList.Count == 0)
                     {
-                        tempSnake.SetSnakeSkin(avaliableSkinList[0], avaliableSnakePropertiesIndexList[0]);
+                        tempSnake.SetSnakeSkin(defaultSkin, avaliableSnakePropertiesIndexList[0]);
                         avaliableSnakePropertiesIndexList.RemoveAt(0);
                     }
                     else

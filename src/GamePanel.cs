@@ -112,25 +112,6 @@ public class GamePanel : Panel
         // timer shows the level round time.
         float totalTime = GameManager.Instance.roundTimer;
 
-        if (GameManager.Instance.gameType == GameManager.GameType.FREE_MODE)
-        {
-            classicModeObjects.SetActive(false);
-            freeModeObjects.SetActive(true);
-            barFrontImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardFrontColor;
-            barBottomImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardBottomColor;
-            hiddenBarImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardFrontColor;
-            SetPercentageText(GameManager.Instance.player.totalFreeModePercentage);
-            SetClassicTimerText(totalTime);
-        }
-        else
-        {
-            classicModeObjects.SetActive(true);
-            freeModeObjects.SetActive(false);
-            SetTimerText(GameManager.Instance.GetCurrentLevelRoundTime());
-        }
-       
-        
-
         // Only thresholds below the starting time are armed; a 45 second round arms the 30 and 10
         // second warnings but never the 60.
         if (totalTime>60)
@@ -157,6 +138,25 @@ public class GamePanel : Panel
             can30sShow = false;
             can10sShow = false;
         }
+
+        if (GameManager.Instance.gameType == GameManager.GameType.FREE_MODE)
+        {
+            classicModeObjects.SetActive(false);
+            freeModeObjects.SetActive(true);
+            barFrontImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardFrontColor;
+            barBottomImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardBottomColor;
+            hiddenBarImage.color = GameManager.Instance.player.equippedSkin.properties.leaderboardFrontColor;
+            SetPercentageText(GameManager.Instance.player.totalFreeModePercentage);
+            SetClassicTimerText(totalTime);
+        }
+        else
+        {
+            classicModeObjects.SetActive(true);
+            freeModeObjects.SetActive(false);
+            SetTimerText(GameManager.Instance.GetCurrentLevelRoundTime());
+        }
+       
+        
 
         // Resets the warning strip to hidden, empty and transparent, so a re-enabled panel does
         // not keep the last round's state.

@@ -81,8 +81,8 @@ public class InGameLeaderboardItem : MonoBehaviour {
                 } else {
                     // Middle places are spread linearly by score between the top and bottom
                     // scores. With scores 100 and 20, a score of 60 gives 190 / 80 * 40 + 30 =
-                    // 125.
-                    barAnchoredPos.y = (lastItemAnchoredPos.y - firstItemAnchoredPos.y) / (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) * (GameManager.Instance.listedScores[0] - mySnake.score) + firstItemAnchoredPos.y;
+                    // 125. With every score tied, the bar sits at the top.
+                    barAnchoredPos.y = (lastItemAnchoredPos.y - firstItemAnchoredPos.y) / Mathf.Max(1, GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) * (GameManager.Instance.listedScores[0] - mySnake.score) + firstItemAnchoredPos.y;
                     // The score label sits halfway along the bar.
                     scoreAnchoredPos.y = barAnchoredPos.y / 2f;
                 }

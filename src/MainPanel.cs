@@ -166,8 +166,12 @@ public class MainPanel : Panel
         tempAnchoredPos.y += 100;
         vibrationRectTransform.anchoredPosition = tempAnchoredPos;
 
-        // The Android ad icon is always used; the iOS sprite is never assigned here.
+        // Each platform shows its own ad icon.
+#if UNITY_IOS
+        startBiggerAdIconImage.sprite = startBiggerAdIconIOSSprite;
+#else
         startBiggerAdIconImage.sprite = startBiggerAdIconAndroidSprite;
+#endif
     }
 
     /// <summary>

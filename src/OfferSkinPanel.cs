@@ -38,8 +38,8 @@ public class OfferSkinPanel : Panel
 
     void OnEnable()
     {
-        // With no locked skin left, the panel closes itself straight away, but the open animation
-        // and particle below still run.
+        // With no locked skin left, the panel closes itself straight away, with no open animation
+        // or particle.
         if (SaveManager.Instance.GetRandomLockedSkinController() != null)
         {
             // Asks for a random skin again, so the skin shown may differ from the one the null
@@ -49,6 +49,7 @@ public class OfferSkinPanel : Panel
         else
         {
             Close();
+            return;
         }
 
         shineRectTransform.localScale = Vector2.zero;

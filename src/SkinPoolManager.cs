@@ -74,6 +74,7 @@ public class SkinPoolManager : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
         poolParent = new GameObject("[HeadModelsPool]");
 

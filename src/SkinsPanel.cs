@@ -146,9 +146,9 @@ public class SkinsPanel : Panel {
   }
 
   private void Update() {
-    // Polls every frame only while a cooldown is running, which is when the watch-ad button is
-    // hidden, and swaps back to the button once it ends.
-    if (lastViewedSkin.watchAdCount > 0 && !watchAdButton.gameObject.activeSelf) {
+    // Polls every frame only while a locked skin's cooldown is running, which is when the
+    // watch-ad button is hidden, and swaps back to the button once it ends.
+    if (lastViewedSkin.isLocked && lastViewedSkin.watchAdCount > 0 && !watchAdButton.gameObject.activeSelf) {
       var lastAdDate = SaveManager.Instance.GetSkinLastAdTime(lastViewedSkin.UUID).AddHours(lastViewedSkin.watchAdCooldown);
 
       if (lastAdDate <= DateTime.Now) {

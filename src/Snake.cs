@@ -371,6 +371,11 @@ public class Snake : MonoBehaviour
         headModel.localRotation = Quaternion.identity;
         headAnimator = headModel.GetComponentInChildren<Animator>();
 
+        if (meshColliderMaterial != null)
+        {
+            Destroy(meshColliderMaterial);
+        }
+
         if (skinController.isDefaultSkin)
         {
             headModel.GetChild(0).GetComponent<MeshRenderer>().material = GameManager.Instance.snakeProperties[defaultSkinPropertyIndex].snakeMaterial;

@@ -266,11 +266,12 @@ public class TimeOutPanel : Panel
     {
         rainParticle.SetActive(false);
         starParticle.SetActive(false);
-        // With more than one entry on the stack, this pops the top entry and shows the popped
-        // particle. Otherwise it empties the stack and turns the particle camera off.
+        // With more than one entry on the stack, this pops the top entry and shows the one beneath
+        // it. Otherwise it empties the stack and turns the particle camera off.
         if (openedParticles.Count > 1)
         {
-            ParticleType lastParticleType = openedParticles.Pop();
+            openedParticles.Pop();
+            ParticleType lastParticleType = openedParticles.Peek();
             if (lastParticleType == ParticleType.Star)
             {
                 starParticle.SetActive(true);

@@ -24,6 +24,7 @@ public class TutorialPanel : Panel
     public TextMeshProUGUI tutorialEatText;
     public Transform tutorialFinishText;
     private GameObject controlsInfo;
+    private Sequence tutorialTextCloseSequence;
 
     #endregion
 
@@ -57,7 +58,13 @@ public class TutorialPanel : Panel
     public void TutorialTextOpenAnim()
     {
         // Alpha and scale are zeroed before activation so the text never shows at full size for a
-        // frame, and each call fades and grows in from nothing.
+        // frame, and each call fades and grows in from nothing. A close still running is killed, so
+        // it cannot hide the text again.
+        if (tutorialTextCloseSequence != null && tutorialTextCloseSequence.IsActive())
+        {
+            tutorialTextCloseSequence.Kill();
+        }
+
         tempColor = tutorialEatText.color;
         tempColor.a = 0;
         tutorialEatText.color = tempColor;
@@ -76,7 +83,7 @@ public class TutorialPanel : Panel
     public void TutorialTextCloseAnim()
     {
         // The text is deactivated only after the 0.2 second shrink and fade finish.
-        DOTween.Sequence()
+        tutorialTextCloseSequence = DOTween.Sequence()
            .Append(tutorialEatText.transform.DOScale(0, .2f))
            .Join(tutorialEatText.DOFade(0, .2f))
            .OnComplete(() => { tutorialEatText.gameObject.SetActive(false); });

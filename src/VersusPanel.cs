@@ -45,6 +45,7 @@ public class VersusPanel : Panel
     private float topSnakeLastAnchoredPosX;
     private float bottomSnakeLastAnchoredPosX;
     private Sequence panelSequence;
+    private Tween closeDelayedCall;
 
     #endregion
 
@@ -71,7 +72,18 @@ public class VersusPanel : Panel
 
     private void OnEnable()
     {
-        // The reset has to come first so every re-enable replays the intro from the hidden state.
+        // The reset has to come first so every re-enable replays the intro from the hidden state. An
+        // intro or close still running from an earlier enable is killed with its delayed close.
+        if (panelSequence != null && panelSequence.IsActive())
+        {
+            panelSequence.Kill();
+        }
+
+        if (closeDelayedCall != null && closeDelayedCall.IsActive())
+        {
+            closeDelayedCall.Kill();
+        }
+
         ResetValues();
         OpenPanel();
     }
@@ -149,7 +161,7 @@ public class VersusPanel : Panel
             .Join(bottomInfoWinsText.DOFade(1, animTime))
             .OnComplete(() =>
             {
-                DOVirtual.DelayedCall(2, () =>
+                closeDelayedCall = DOVirtual.DelayedCall(2, () =>
                 {
                     ClosePanel();
                 });
