@@ -137,6 +137,30 @@ public class PlayTests : GameTest
         Assert.All(rivals, s => Assert.True(s.score > 0));
     }
 
+    // Rivals that always take the targets round their own, at face value and with no background credits: what
+    // they score is what they swallow, each target once, an abandoned one off screen too.
+    [Fact]
+    public void RivalsScoreEachSwallowedTargetOnce()
+    {
+        ToMenu();
+        Run("tap playButton", "tap classicButton");
+        Game.gameConfig.multipleTargetingStartTime = -1f;
+        Game.gameConfig.AIRandomScoreMinFactor = Game.gameConfig.AIRandomScoreMaxFactor = Game.gameConfig.loserAIRandomScoreFactor = 0f;
+        Snake[] rivals = Game.snakeList.Where(s => s != Game.player).ToArray();
+        foreach (Brain brain in rivals.Select(s => s.enemyBrain))
+        {
+            brain.multipleTargetingChance = brain.loserAIScoreFactor = brain.winnerAIScoreFactor = brain.betterAIScoreFactor = 1f;
+        }
+        int[] starts = rivals.Select(s => s.score).ToArray();
+        // Slowed once they have picked their targets, they run out of time to take them.
+        Run("wait 3.5");
+        Array.ForEach(rivals, s => s.movementSpeed = 3f);
+
+        Run("wait 20");
+
+        Assert.Equal(Map.targetArray.Where(t => t.isEaten).Sum(t => (int)(t.eatScore * Map.scoreFactor)), rivals.Sum(s => s.score) - starts.Sum());
+    }
+
     // Elimination with 8 s levels: a player who eats nothing ends the first level last, and is offered to skip it.
     private string FailFirstEliminationLevel()
     {

@@ -255,6 +255,12 @@ public class RoundTests : GameTest
         Run("wait 0.5");
         Assert.True(Game.player.silverCrown.activeSelf);
         Assert.True(rivals[0].bronzeCrown.activeSelf);
+
+        // Everyone tied in the round: the board's bars still have places.
+        Run("wait 3");
+        Game.snakeList.ForEach(s => s.score = 500);
+        Run("wait 0.1");
+        Assert.All(Game.leaderboardItemList, item => Assert.False(float.IsNaN(item.barRectTransform.anchoredPosition.y)));
     }
 
     [Fact]

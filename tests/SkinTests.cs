@@ -188,6 +188,13 @@ public class SkinTests : GameTest
         Assert.True(IsLocked("skin-neon"));
         Relaunch();
         Assert.Contains("You unlocked the Neon skin!", Run("screen"));
+
+        // Unlocked, its page offers no more ads, its cooldown over too.
+        SaveManager.Instance.SetSkinLastAdTime("skin-neon", DateTime.Now.AddMinutes(-61));
+        string unlocked = Run("wait 0.5", "tap okButton", "wait 0.5") + OpenSkinPage(2) + Run("wait 0.5", "screen");
+        Assert.DoesNotContain("watchAdButton", unlocked);
+        Assert.DoesNotContain("progressText", unlocked);
+        Assert.Contains("selectButton", unlocked);
     }
 
     [Fact]
