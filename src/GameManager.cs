@@ -1583,7 +1583,7 @@ public class GameManager : MonoBehaviour
                     if (startGameType == StartGameType.CLASSIC)
                     {
                         // Only computer snakes are in snakeList at this point, because the player
-                        // is inserted at 1593. Its size matches this array.
+                        // is inserted after the AI setup below. Its size matches this array.
                         failLevelIds = new int[GetSpawnHumanCount()];
                         betterAISettingsOfLevels = new BetterAISetting[gameConfig.levelConfigList.Count];
 
