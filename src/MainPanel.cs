@@ -257,12 +257,12 @@ public class MainPanel : Panel
         middlePart.anchoredPosition = new Vector2(0f, 175f);
         RectTransform rect = startBiggerButton.GetComponent<RectTransform>();
         // Keeps the current y so only the anchors and the x offset change.
-        float temp = rect.anchoredPosition.y;
+        float anchoredPosY = rect.anchoredPosition.y;
         rect.anchorMin = new Vector2(.5f, .5f);
         rect.anchorMax = new Vector2(.5f, .5f);
         // With both anchors at the centre, x = 600 places the button 600 units right of the
         // parent's centre.
-        rect.anchoredPosition = new Vector2(600, temp);
+        rect.anchoredPosition = new Vector2(600, anchoredPosY);
     }
 
     public void SetChooseSkinSnake(SkinController skinController)

@@ -163,13 +163,13 @@ public class SkinsPanel : Panel {
 
   public void SetSelectedSkinOnUI() {
     // An unknown or missing saved UUID falls back to the first skin in the list.
-    int found = GameManager.Instance.skinsList.FindIndex(s => s.UUID == SaveManager.Instance.state.selectedSkinUUID);
-    if (found < 0) {
-      found = 0;
+    int selectedSkinIndex = GameManager.Instance.skinsList.FindIndex(s => s.UUID == SaveManager.Instance.state.selectedSkinUUID);
+    if (selectedSkinIndex < 0) {
+      selectedSkinIndex = 0;
     }
-    scrollSnap.StartingScreen = found;
+    scrollSnap.StartingScreen = selectedSkinIndex;
 
-    ViewSkin(found);
+    ViewSkin(selectedSkinIndex);
     // This uses the saved UUID, not the fallback index, so the Find in SelectSkin returns null
     // when that UUID is not in the list.
     SelectSkin(SaveManager.Instance.state.selectedSkinUUID);
@@ -177,7 +177,7 @@ public class SkinsPanel : Panel {
     // StartCoroutine fails on an inactive object, so the scroll jump only happens while the panel
     // is shown.
     if (gameObject.activeSelf) {
-      StartCoroutine(GoToScreen(found));
+      StartCoroutine(GoToScreen(selectedSkinIndex));
     }
   }
 
@@ -317,7 +317,7 @@ public class SkinsPanel : Panel {
   }
 
   public void SetDefaultSkinSnakeProperties() {
-    tempSkinController = GameManager.Instance.skinsList.Find(x => x.isDefaultSkin == true);
+    tempSkinController = GameManager.Instance.skinsList.Find(x => x.isDefaultSkin);
     // defaultSkinColorId must be a valid index into snakeProperties.
     tempSkinController.properties = GameManager.Instance.snakeProperties[SaveManager.Instance.state.defaultSkinColorId];
   }

@@ -223,7 +223,7 @@ public class TimeOutPanel : Panel
         snakeImageLastAnchoredPosY = snakeImageFirstAnchoredPosY - 50f;
         // This is the height of the unsafe band at the top of the screen. For example, on a 2436
         // pixel screen whose safe area is 2202 high and starts at y 102, the band is 132 pixels.
-        safeAreaTopPadding = UnityEngine.Screen.height - SetPanelBounds.GetSafeArea().height - SetPanelBounds.GetSafeArea().y;
+        safeAreaTopPadding = Screen.height - SetPanelBounds.GetSafeArea().height - SetPanelBounds.GetSafeArea().y;
     }
 
     private void OnEnable()
@@ -594,7 +594,7 @@ public class TimeOutPanel : Panel
             && GameManager.Instance.currentLevelCount < GameManager.Instance.gameConfig.levelConfigList.Count)
         {
             int levelLeft = GameManager.Instance.gameConfig.levelConfigList.Count - GameManager.Instance.currentLevelCount;
-            tipText.text = String.Format("{0} {1} to Versus Mode!", levelLeft, levelLeft > 1 ? "Levels" : "Level");
+            tipText.text = string.Format("{0} {1} to Versus Mode!", levelLeft, levelLeft > 1 ? "Levels" : "Level");
 
             panelSequence.Join(tipBannerRectTransform.DOAnchorPosY(tipBannerMinAnchoredPosY, scaleUpAnimTime));
         }
