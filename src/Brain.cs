@@ -168,7 +168,7 @@ public class Brain : MonoBehaviour
         {
             if (GameManager.Instance.gameState == GameManager.GameState.GAME)
             {
-                // Background points are only granted while neither this rival's head is on screen.
+                // Background points are only granted while this rival's head is off screen.
                 // While it is visible, the check repeats every 0.5 s.
                 if (!IsTargetOrSnakeVisible(null))
                 {
@@ -239,7 +239,7 @@ public class Brain : MonoBehaviour
 
             // Frustum test against the game camera only. By contrast, renderer.isVisible counts
             // any camera that renders the object. With a null target, only the head is tested.
-            if (((target && GeometryUtility.TestPlanesAABB(planes, target.meshRenderer.bounds)) || GeometryUtility.TestPlanesAABB(planes, ownerSnake.headCube1Renderer.bounds)))
+            if ((target && GeometryUtility.TestPlanesAABB(planes, target.meshRenderer.bounds)) || GeometryUtility.TestPlanesAABB(planes, ownerSnake.headCube1Renderer.bounds))
             {
                 return true;
             }
@@ -418,7 +418,7 @@ public class Brain : MonoBehaviour
                 }
 
                 rgbd.velocity = direction.normalized * ownerSnake.movementSpeed;
-                ownerSnake.headParent.transform.LookAt(thisTransform.position + direction);
+                ownerSnake.headParent.LookAt(thisTransform.position + direction);
                 targetingTimer += Time.deltaTime;
 
                 if (currentTarget != null)
@@ -673,9 +673,7 @@ public class Brain : MonoBehaviour
         {
             if (currentPoint == null || currentPoint.reached)
             {
-                bool isSetByNewCurrent = SetNewCurrentPoint();
-
-                if (!isSetByNewCurrent)
+                if (!SetNewCurrentPoint())
                 {
                     if (currentTargetPreviousPoints.Count == 0)
                     {

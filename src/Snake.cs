@@ -60,7 +60,7 @@ public class Snake : MonoBehaviour
     public int defaultSkinPropertyIndex;
     private float respawnTimer;
     private float bodyGainPoint;
-    private Triangulator tr;
+    private Triangulator triangulator;
     private Mesh mesh, mesh2, mesh3, combineMesh;
     public bool isGhost;
     [HideInInspector]
@@ -143,7 +143,7 @@ public class Snake : MonoBehaviour
         parentTransform = transform.parent;
         isDead = true;
         meshColliderFilter = meshCollider.GetComponent<MeshFilter>();
-        tr = new Triangulator();
+        triangulator = new Triangulator();
         mesh = new Mesh();
         mesh2 = new Mesh();
         mesh3 = new Mesh();
@@ -151,7 +151,7 @@ public class Snake : MonoBehaviour
         goldCrownMeshRenderer = goldCrown.GetComponent<MeshRenderer>();
         silverCrownMeshRenderer = silverCrown.GetComponent<MeshRenderer>();
         bronzeCrownMeshRenderer = bronzeCrown.GetComponent<MeshRenderer>();
-        defaultSkin = GameManager.Instance.skinsList.Find(x => x.isDefaultSkin == true);
+        defaultSkin = GameManager.Instance.skinsList.Find(x => x.isDefaultSkin);
     }
 
     void OnEnable()
@@ -217,11 +217,6 @@ public class Snake : MonoBehaviour
         if (pController != null)
         {
             GameManager.Instance.cameraController.ChangeZoom(currentLevel);
-
-            if (gainScoreCoroutine != null)
-            {
-                StopCoroutine(gainScoreCoroutine);
-            }
 
             if (gainScoreCoroutine != null)
             {
@@ -536,9 +531,9 @@ public class Snake : MonoBehaviour
     {
         if (pController != null && resetZoom)
         {
-            int index = 4;
-            thisTransform.position = GameManager.Instance.GetRandomCameraMenuPos(index);
-            GameManager.Instance.cameraController.ResetZoom(index);
+            int menuLevelId = 4;
+            thisTransform.position = GameManager.Instance.GetRandomCameraMenuPos(menuLevelId);
+            GameManager.Instance.cameraController.ResetZoom(menuLevelId);
         }
 
         Die(false, dieReason);
@@ -966,7 +961,7 @@ public class Snake : MonoBehaviour
             vertices2D[i] = new Vector2(bodyParts[bodyPartOrderList[i - 1]].thisTransform.position.x, bodyParts[bodyPartOrderList[i - 1]].thisTransform.position.z);
         }
 
-        indices = tr.Triangulate(vertices2D);
+        indices = triangulator.Triangulate(vertices2D);
 
         vertices = new Vector3[vertices2D.Length];
 
@@ -1062,24 +1057,24 @@ public class Snake : MonoBehaviour
             eatenObjectCount++;
         }
 
-        int score = Mathf.RoundToInt(eatScore * GameManager.Instance.GetCurrentLevel().scoreFactor);
+        int gainedScore = Mathf.RoundToInt(eatScore * GameManager.Instance.GetCurrentLevel().scoreFactor);
         
         if(GameManager.Instance.currentLevelCount > GameManager.Instance.gameConfig.levels.Length)
         {
-            score = Mathf.RoundToInt(eatScore * GameManager.Instance.gameConfig.levels[GameManager.Instance.gameConfig.levels.Length-1].scoreFactor);
+            gainedScore = Mathf.RoundToInt(eatScore * GameManager.Instance.gameConfig.levels[GameManager.Instance.gameConfig.levels.Length-1].scoreFactor);
         }
 
         if (isExtraScore)
         {
-            score = enemyBrain.CalculateNewEatScore(score);
+            gainedScore = enemyBrain.CalculateNewEatScore(gainedScore);
         }
         else if (enemyBrain != null && !enemyBrain.IsTargetOrSnakeVisible(null))
         {
-            score = enemyBrain.CalculateNewEatScore(score);
+            gainedScore = enemyBrain.CalculateNewEatScore(gainedScore);
         }
 
-        totalEatScore += score;
-        eatScoreList.Add(score);
+        totalEatScore += gainedScore;
+        eatScoreList.Add(gainedScore);
 
         for (int i = 0; i < tempLevel.bodyGainRatioPoints.Length; i++)
         {
@@ -1100,7 +1095,7 @@ public class Snake : MonoBehaviour
 
         if (isExtraScore)
         {
-            RandomEat(score);
+            RandomEat(gainedScore);
         }
         else
         {
@@ -1341,68 +1336,68 @@ public class Snake : MonoBehaviour
                 if (!goldCrown.activeSelf)
                 {
                     goldCrown.SetActive(true);
-                };
+                }
 
                 if (silverCrown.activeSelf)
                 {
                     silverCrown.SetActive(false);
-                };
+                }
 
                 if (bronzeCrown.activeSelf)
                 {
                     bronzeCrown.SetActive(false);
-                };
+                }
             }
             else if (placement == 2)
             {
                 if (goldCrown.activeSelf)
                 {
                     goldCrown.SetActive(false);
-                };
+                }
 
                 if (!silverCrown.activeSelf)
                 {
                     silverCrown.SetActive(true);
-                };
+                }
 
                 if (bronzeCrown.activeSelf)
                 {
                     bronzeCrown.SetActive(false);
-                };
+                }
             }
             else if (placement == 3)
             {
                 if (goldCrown.activeSelf)
                 {
                     goldCrown.SetActive(false);
-                };
+                }
 
                 if (silverCrown.activeSelf)
                 {
                     silverCrown.SetActive(false);
-                };
+                }
 
                 if (!bronzeCrown.activeSelf)
                 {
                     bronzeCrown.SetActive(true);
-                };
+                }
             }
             else
             {
                 if (goldCrown.activeSelf)
                 {
                     goldCrown.SetActive(false);
-                };
+                }
 
                 if (silverCrown.activeSelf)
                 {
                     silverCrown.SetActive(false);
-                };
+                }
 
                 if (bronzeCrown.activeSelf)
                 {
                     bronzeCrown.SetActive(false);
-                };
+                }
             }
 
             DisableSkull();
@@ -1414,17 +1409,17 @@ public class Snake : MonoBehaviour
         if (goldCrown.activeSelf)
         {
             goldCrown.SetActive(false);
-        };
+        }
 
         if (silverCrown.activeSelf)
         {
             silverCrown.SetActive(false);
-        };
+        }
 
         if (bronzeCrown.activeSelf)
         {
             bronzeCrown.SetActive(false);
-        };
+        }
     }
 
     public void ActivateSkull()
@@ -1434,7 +1429,7 @@ public class Snake : MonoBehaviour
             if (!skullIcon.activeSelf)
             {
                 skullIcon.SetActive(true);
-            };
+            }
 
             DisableCrown();
         }
@@ -1445,6 +1440,6 @@ public class Snake : MonoBehaviour
         if (skullIcon.activeSelf)
         {
             skullIcon.SetActive(false);
-        };
+        }
     }
 }
