@@ -287,7 +287,7 @@ public class GameManager : MonoBehaviour
     public TutorialControls tutorialControls;
 
     private float backButtonTimer;
-    private float tempTimer;
+    private float nameUpdateTimer;
     public WaitForSeconds pieceSlideWFS;
     public WaitForSeconds reflectCooldownWFS;
 
@@ -314,7 +314,7 @@ public class GameManager : MonoBehaviour
     private string coinString;
     private int max;
     private int maxIndex;
-    private int tempSnakeLevel;
+    private int tempScore;
     private int tempId;
     private string tempName;
 
@@ -373,7 +373,7 @@ public class GameManager : MonoBehaviour
         isFirstPlayForClassicMode = (PlayerPrefs.GetInt("IsFirstPlayForClassicMode", 0) == 0);
         isFirstPlayForSoloRun = (PlayerPrefs.GetInt("isFirstPlayForSoloRun", 0) == 0);
         isFirstPlayForElimination = (PlayerPrefs.GetInt("isFirstPlayForElimination", 0) == 0);
-        isNotificationPermissionShown = PlayerPrefs.GetInt("IsNotificationPermissionShown", 0) == 0 ? false : true;
+        isNotificationPermissionShown = PlayerPrefs.GetInt("IsNotificationPermissionShown", 0) != 0;
 
         // A saved quest index past the end of the badge list is handed to NextBadgeQuest here,
         // before any panel reads it.
@@ -459,8 +459,8 @@ public class GameManager : MonoBehaviour
         {
             // The child order under skinsParent defines skinsList. skinsList[i] is used in the
             // lines below, so the list must be appended before it is indexed.
-            SkinController tempSkinController = skinsParent.GetChild(i).GetComponent<SkinController>();                              
-            skinsList.Add(tempSkinController);
+            SkinController skinController = skinsParent.GetChild(i).GetComponent<SkinController>();                              
+            skinsList.Add(skinController);
 
             SaveState.SkinStatus tempSkinStatus = SaveManager.Instance.state.skinStatusList.Find(s => s.UUID == skinsList[i].UUID);
             // A skin with no save entry gets one. The default skin starts unlocked and every other
@@ -1419,9 +1419,9 @@ public class GameManager : MonoBehaviour
                         // Difficulty ramps after the start level. For example, with start 20,
                         // total 15 and level count 26, the step is 6, the low limit is 1.6 +
                         // 0.25/15×6 = 1.7 and the high limit is 2.1 + 0.5/15×6 = 2.3.
-                        int aVsLeNum = Mathf.Clamp(currentLevelCount - gameConfig.versusAIIncreaseStartLevel, 0, gameConfig.totalVersusLevelToReachMaxAI);
-                        float lowLim = gameConfig.versusAILowLimitMin + ((gameConfig.versusAILowLimitMax - gameConfig.versusAILowLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * aVsLeNum;
-                        float highLim = gameConfig.versusAIHighLimitMin + ((gameConfig.versusAIHighLimitMax - gameConfig.versusAIHighLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * aVsLeNum;
+                        int versusLevelStep = Mathf.Clamp(currentLevelCount - gameConfig.versusAIIncreaseStartLevel, 0, gameConfig.totalVersusLevelToReachMaxAI);
+                        float lowLim = gameConfig.versusAILowLimitMin + ((gameConfig.versusAILowLimitMax - gameConfig.versusAILowLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * versusLevelStep;
+                        float highLim = gameConfig.versusAIHighLimitMin + ((gameConfig.versusAIHighLimitMax - gameConfig.versusAIHighLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * versusLevelStep;
                         tempSnake.enemyBrain.betterAIScoreFactor = UnityEngine.Random.Range(lowLim, highLim);
                     }
                     else
@@ -1593,7 +1593,7 @@ public class GameManager : MonoBehaviour
                             // 2..4. For the first three sessions it is instead the snake count
                             // minus the number of levels.
                             int doubleCount = UnityEngine.Random.Range(2, ((GetSpawnHumanCount() + 1) / 2) + 1);
-                            if (DalraVo.TransportLayer.SessionCounter.SessionCount <= 3)
+                            if (SessionCounter.SessionCount <= 3)
                             {
                                 doubleCount = GetSpawnHumanCount() - gameConfig.levelConfigList.Count;
                             }
@@ -1647,7 +1647,7 @@ public class GameManager : MonoBehaviour
                                 
                                 // The first two levels, and every level in the first three
                                 // sessions, fail exactly one snake.
-                                if(DalraVo.TransportLayer.SessionCounter.SessionCount <= 3 || levelIndex < 2)
+                                if(SessionCounter.SessionCount <= 3 || levelIndex < 2)
                                 {
                                     minRange = 1;
                                     maxRange = 1;
@@ -1971,7 +1971,7 @@ public class GameManager : MonoBehaviour
         roundTimer = GetCurrentLevelRoundTime();
         // The first name update for the lowest-ranked snake comes 5.5 seconds into the round, then
         // every 0.5 seconds.
-        tempTimer = 5.5f;
+        nameUpdateTimer = 5.5f;
 
         UIManager.Instance.ShowPanel(Panel.Type.Game);
 
@@ -2496,11 +2496,11 @@ public class GameManager : MonoBehaviour
         TextAsset textAsset = Resources.Load<TextAsset>("nickNames");
         // Splitting on both CR and LF with empty entries removed gives one name per line, whatever
         // the line endings.
-        var text = textAsset.text.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
+        var nickNames = textAsset.text.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
 
-        for (int i = 0; i < text.Length; i++)
+        for (int i = 0; i < nickNames.Length; i++)
         {
-            pNames.Add(text[i]);
+            pNames.Add(nickNames[i]);
         }
 
         // The menu is framed on level 4.
@@ -2509,7 +2509,7 @@ public class GameManager : MonoBehaviour
 
         cameraController.ResetZoom(menuLevelId);
 
-        isRated = PlayerPrefs.GetInt("GameRated", 0) == 0 ? false : true;
+        isRated = PlayerPrefs.GetInt("GameRated", 0) != 0;
 
         UIManager.Instance.skinsPanel.SetDefaultSkinSnakeProperties();
 
@@ -2635,10 +2635,10 @@ public class GameManager : MonoBehaviour
                     Vibrate();
                 }
 
-                tempTimer -= Time.deltaTime;
-                if (tempTimer <= 0)
+                nameUpdateTimer -= Time.deltaTime;
+                if (nameUpdateTimer <= 0)
                 {
-                    tempTimer = 0.5f;
+                    nameUpdateTimer = 0.5f;
                     // Falls back to the player if the lowest-ranked id has no snake in the list.
                     tempSnake = snakeList.Find(x => x.id == listedIds[listedIds.Count - 1]);
                     if (tempSnake == null)
@@ -2754,7 +2754,7 @@ public class GameManager : MonoBehaviour
 
         // A revive is offered only once per run, only when a rewarded video is ready, and never in
         // one-level mode.
-        if (player.isStartingFromRevive == false && TransportLayer.AdManager.HasRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id) && gameType != GameType.ONE_LEVEL_MODE)
+        if (!player.isStartingFromRevive && TransportLayer.AdManager.HasRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id) && gameType != GameType.ONE_LEVEL_MODE)
         {
             if (currentLevelCount < gameConfig.levelConfigList.Count)
             {
@@ -3257,9 +3257,9 @@ public class GameManager : MonoBehaviour
                 }
             }
 
-            tempSnakeLevel = listedScores[i];
+            tempScore = listedScores[i];
             listedScores[i] = listedScores[maxIndex];
-            listedScores[maxIndex] = tempSnakeLevel;
+            listedScores[maxIndex] = tempScore;
 
             tempId = listedIds[i];
             listedIds[i] = listedIds[maxIndex];
