@@ -29,9 +29,9 @@ public class FirstPanel : Panel
         });
 
         // Saves on every end of edit, including an unchanged or empty name.
-        nameInputField.onEndEdit.AddListener((value =>
+        nameInputField.onEndEdit.AddListener(value =>
         {
             GameManager.Instance.SavePlayerName(nameInputField.text);
-        }));
+        });
     }
 }

@@ -157,7 +157,7 @@ public class InGameLeaderboardItem : MonoBehaviour {
 
             // Font size falls linearly from 62 for the leader to 42 for last place. With 4 snakes,
             // place 2 gets 62 - 20 / 3 * 2 ≈ 48.7.
-            scoreText.fontSize = maxFontSize - (((float)(maxFontSize - minFontSize)) / ((float)(GameManager.Instance.listedIds.Count - 1))) * realPlacementId;
+            scoreText.fontSize = maxFontSize - (maxFontSize - minFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * realPlacementId;
             scoreShadowText.fontSize = scoreText.fontSize;
 
             // Killing the running sequence stops two tweens from driving the offsets at once.

@@ -118,7 +118,7 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour {
             } else {
                 // Unlike the in-game board, this range starts at 0. Scores 100 and 20 put a score
                 // of 60 at 330 / 80 * 40 = 165.
-                barAnchoredPos.y = (lastItemAnchoredPos.y) / (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) * (GameManager.Instance.listedScores[0] - snake.score);
+                barAnchoredPos.y = lastItemAnchoredPos.y / (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) * (GameManager.Instance.listedScores[0] - snake.score);
             }
 
             if (eliminated) {
@@ -142,8 +142,8 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour {
 
         // Sizes shrink linearly with placement. With 5 snakes, place 2 gets a name size of 40 - 14
         // / 4 * 2 = 33.
-        scoreText.fontSize = maxScoreFontSize - (((float)(maxScoreFontSize - minScoreFontSize)) / ((float)(GameManager.Instance.listedIds.Count - 1))) * realPlacementId;
-        nameText.fontSize = maxNameFontSize - (((float)(maxNameFontSize - minNameFontSize)) / ((float)(GameManager.Instance.listedIds.Count - 1))) * realPlacementId;
+        scoreText.fontSize = maxScoreFontSize - (maxScoreFontSize - minScoreFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * realPlacementId;
+        nameText.fontSize = maxNameFontSize - (maxNameFontSize - minNameFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * realPlacementId;
         nameShadowText.fontSize = nameText.fontSize;
 
         // tempScore counts from 0 to the final score over the same second. OnUpdate writes it each

@@ -92,7 +92,7 @@ public class PlayerController : MonoBehaviour
                 rgbd.velocity = lastDirection.normalized * playerSnake.movementSpeed;
 
                 //Rotation
-                playerSnake.headParent.transform.LookAt(transform.position + lastDirection);
+                playerSnake.headParent.LookAt(transform.position + lastDirection);
             }
         }
 
@@ -157,7 +157,7 @@ public class PlayerController : MonoBehaviour
     public void GoForward()
     {
         lastDirection = playerSnake.headParent.forward;
-        rgbd.velocity = (lastDirection) * playerSnake.movementSpeed;
+        rgbd.velocity = lastDirection * playerSnake.movementSpeed;
     }
 
     #endregion

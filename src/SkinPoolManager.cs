@@ -135,9 +135,9 @@ public class SkinPoolManager : MonoBehaviour
         var randomX = UnityEngine.Random.Range(minVector.x, maxVector.x);
         var randomY = UnityEngine.Random.Range(minVector.y, maxVector.y);
         var randomZ = UnityEngine.Random.Range(minVector.z, maxVector.z);
-        var randomNumber = new Vector3(randomX, randomY, randomZ);
+        var randomPosition = new Vector3(randomX, randomY, randomZ);
 
-        return Spawn(skinUUID, randomNumber, rotation, null);
+        return Spawn(skinUUID, randomPosition, rotation, null);
     }
 
     public void Despawn(string skinUUID, GameObject obj)

@@ -98,15 +98,15 @@ public class SkinUnlockPanel : Panel
         // The info banner and the plain banner are exclusive; only one is enabled.
         if (showQuestText)
         {
-            bannerImage.gameObject.SetActive(false);
-            bannerForInfoImage.gameObject.SetActive(true);
+            bannerImage.SetActive(false);
+            bannerForInfoImage.SetActive(true);
             infoText.gameObject.SetActive(true);
             infoText.SetText(skin.unlockedInfo);
         }
         else
         {
-            bannerForInfoImage.gameObject.SetActive(false);
-            bannerImage.gameObject.SetActive(true);
+            bannerForInfoImage.SetActive(false);
+            bannerImage.SetActive(true);
         }
         
     }
